@@ -1,0 +1,130 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using POS.Models;
+using Newtonsoft.Json;
+
+namespace POS.Controllers
+{
+    public class ProducerController : Controller
+    {
+        POSEntities db = new POSEntities();
+        // GET: Producer
+        public ActionResult Register()
+        {
+            return View();
+        }
+
+        public ActionResult loadProducers()
+        {
+
+            var x = db.producers.Select(producers => new
+            {
+                producers.address,
+                producers.contactNo,
+                producers.emailAddress,
+                producers.employmentSize,
+                producers.legalStatus,
+                producers.natureOfBusiness,
+                producers.owner,
+                producers.prodID,
+                producers.producerName,
+                producers.productDescription,
+                producers.rawMaterialUsed
+
+
+            });
+            string json = JsonConvert.SerializeObject(x, Formatting.None, new JsonSerializerSettings()
+            {
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            });
+
+            return Content(json, "application/json");
+        }
+
+        public ActionResult cmdSaveProducers(producer producer)
+        {
+            string date = DateTime.Now.ToString();
+            var token = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            var refno = "PROD-" + token + DateTime.Now.ToString("ssfff");
+            producer.producerName = producer.producerName;
+            producer.address = producer.address;
+            producer.contactNo = producer.contactNo;
+            producer.emailAddress = producer.emailAddress;
+            producer.employmentSize = producer.employmentSize;
+            producer.legalStatus = producer.legalStatus;
+            producer.natureOfBusiness = producer.natureOfBusiness;
+            producer.owner = producer.owner;
+
+
+            db.producers.Add(producer);
+            db.SaveChanges();
+
+            return Json("success", JsonRequestBehavior.AllowGet);
+        }
+
+        [HttpPost]
+        public ActionResult loadProducer23(string q, int p, int i)
+        {
+            var query = db.producers.Where(producers => producers.producerName.Contains(q) && producers.prodID > i)
+                .Select(producers => new
+                {
+
+                    producers.address,
+                    producers.contactNo,
+                    producers.emailAddress,
+                    producers.employmentSize,
+                    producers.legalStatus,
+                    producers.natureOfBusiness,
+                    producers.owner,
+                    producers.prodID,
+                    producers.producerName,
+                    producers.productDescription,
+                    producers.rawMaterialUsed,
+                    max = db.producers.Count(),
+
+                }).Take(p).OrderBy(w => w.prodID);
+
+            string json = JsonConvert.SerializeObject(query, Formatting.None, new JsonSerializerSettings()
+            {
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            });
+
+            return Content(json, "application/json");
+        }
+
+        public ActionResult loadPr(string q, int p, int i)
+        {
+
+            var q1 = db.producers.Where(producers => producers.producerName.Contains(q) && producers.prodID > i)
+                .Select(producers => new
+                {
+
+                    producers.address,
+                    producers.contactNo,
+                    producers.emailAddress,
+                    producers.employmentSize,
+                    producers.legalStatus,
+                    producers.natureOfBusiness,
+                    producers.owner,
+                    producers.prodID,
+                    producers.producerName,
+                    producers.productDescription,
+                    producers.rawMaterialUsed,
+                }).Take(p);
+
+
+            string json = JsonConvert.SerializeObject(q1, Formatting.None, new JsonSerializerSettings()
+            {
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            });
+
+            return Content(json, "application/json");
+        }
+    }
+
+
+
+
+}

@@ -1,0 +1,16 @@
+using POS.Models;
+using POS.ViewModels;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Mvc;
+
+namespace POS.Controllers
+{
+    public partial class ReportsController : Controller
+    {
+        /// <summary>
+        /// Each controller instance creates its own data context for its requests.
+        /// </summary>
+        private POSEntities db = new POSEntities();
+    }
+}
