@@ -1,8 +1,6 @@
 using POS.Models;
 using System;
 using System.Collections.Generic;
-using POS.Util;
-using POS.Services;
 using System.Web.Mvc;
 using System.Linq;
 using Newtonsoft.Json;

@@ -4,8 +4,6 @@ using System.Web.Mvc;
 
 using POS.Models;
 using Newtonsoft.Json;
-using Telerik.Reporting.Processing;
-using POS.Report_Classes;
 
 
 namespace POS.Controllers

@@ -7,8 +7,6 @@ using System.Data;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Web.UI;
-using POS.Reports;
-using POS.ByClass;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
 using Microsoft.AspNet.Identity;

@@ -1,5 +1,3 @@
-using POS.Classes;
-using POS.Classes.Filter;
 using POS.Models;
 using System;
 using System.Data.Entity;
@@ -8,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Telerik.Reporting.Drawing;
 
 namespace POS.Controllers
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using POS.Models;
-using Telerik.Reporting.Processing;
-using Telerik.Reporting;
 using System.Data.Entity.Core.Objects;
 using Newtonsoft.Json;
 

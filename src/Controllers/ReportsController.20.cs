@@ -1,4 +1,3 @@
-using POS.Classes;
 using POS.Models;
 using System;
 using System.Data;

@@ -1,7 +1,5 @@
 using POS.Models;
-using POS.ViewModels;
 using System.Net.Http;
-using System.Web.Http;
 using System.Web.Mvc;
 
 namespace POS.Controllers

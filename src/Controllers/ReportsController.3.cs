@@ -5,8 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using POS.Models;
-using Telerik.Reporting;
-using Telerik.Reporting.Processing;
 using Newtonsoft.Json;
 
 namespace POS.Controllers

@@ -6,7 +6,6 @@ using POS.Models;
 using System.Data.Entity;
 using System.Net.Http;
 using Newtonsoft.Json;
-using POS.Additional_Class;
 
 namespace POS.Controllers
 {

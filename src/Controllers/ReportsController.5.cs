@@ -2,7 +2,6 @@
  * Tables Used:
  * 1. inventroyLog
  */
-using Microsoft.AspNet.Identity.Owin;
 using Newtonsoft.Json;
 using POS.Models;
 using System;
@@ -10,8 +9,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Telerik.Reporting;
-using Telerik.Reporting.Processing;
 using Data = System.Data.Entity;
 
 namespace POS.Controllers

@@ -1,6 +1,4 @@
-using POS.Auth;
 using POS.Models;
-using POS.Util;
 using System;
 using System.IO.Compression;
 using System.Linq;
@@ -8,9 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
-using Telerik.Reporting;
-using Telerik.Reporting.Processing;
-using POS.ViewModel;
 
 namespace POS.Controllers
 {

@@ -1,6 +1,5 @@
 using Microsoft.AspNet.Identity;
 using POS.Models;
-using POS.Resources;
 using System;
 using System.Linq;
 using System.Web;

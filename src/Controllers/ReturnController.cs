@@ -1,5 +1,3 @@
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using POS.Models;
 using System;

@@ -1,0 +1,8 @@
+// Stand-in for IdentityUser of Microsoft.AspNet.Identity.EntityFramework, which no registry
+// serves here: only the type that ApplicationUser derives from; no job reads it.
+namespace Microsoft.AspNet.Identity.EntityFramework
+{
+    public class IdentityUser
+    {
+    }
+}
