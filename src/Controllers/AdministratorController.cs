@@ -80,7 +80,7 @@ namespace POS.Controllers
             ShortGuid = guid.ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
 
             if (u.uname == null)
-                return RedirectToAction("Login", "Account");
+                return RedirectToAction("Login", "Administrator");
 
             user checkUser = db.users.SingleOrDefault(e => e.uname == u.uname);
             if (checkUser != null)
