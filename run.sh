@@ -99,7 +99,10 @@ case "${1:-}" in
         start_db fresh
         start_site
         psql_pos -d pos -f "$here/tests/seed.sql"
-        POS_URL="http://127.0.0.1:$web_port" dotnet test "$here/tests/POS.Tests/POS.Tests.csproj" -nologo
+        export POS_URL="http://127.0.0.1:$web_port"
+        # loadVegeProducts answers every path through the rows, so its test runs first, on a fresh database.
+        dotnet test "$here/tests/POS.Tests/POS.Tests.csproj" -nologo --filter "Database=fresh"
+        dotnet test "$here/tests/POS.Tests/POS.Tests.csproj" -nologo --no-build --filter "Database!=fresh"
         ;;
     start)
         install

@@ -1,0 +1,115 @@
+using System.Text.Json;
+
+namespace POS.Tests;
+
+public class SalesTests
+{
+    public static async Task<(JsonElement Receipt, string LedgerID)> Sell(Site site, Shop.Product p)
+    {
+        // One line at the price profile (2 packs), one without a priceID (3 kg at 40).
+        var response = await site.Post("Transaction/cmdSumbitTransaction",
+            ("trans[0].productID", p.ProductID), ("trans[0].priceID", p.PriceID), ("trans[0].qty", "2"), ("trans[0].price", "50"),
+            ("trans[0].produceKG", "0.5"), ("trans[0].minusKGinOverAllStocks", "1"),
+            ("trans[1].productID", p.ProductID), ("trans[1].qty", "3"), ("trans[1].pricePerKG", "40"),
+            ("trans[1].minusKGinOverAllStocks", "3"), ("CashAmount", "500"));
+        var receipt = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        var cookie = response.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("resibo="));
+        return (receipt, cookie.Split(';')[0]["resibo=".Length..]);
+    }
+
+    [Fact]
+    public async Task SaleWritesLedgerLowersStockAndAnswersReceipt()
+    {
+        var site = await Site.SignedIn();
+        Assert.Contains("cmdSumbitTransaction", await site.Text("Transaction/Order"));
+        var p = await Shop.NewProduct(site);
+        await Shop.Stock(site, p, kilos: 20, packs: 10);
+
+        var (receipt, ledgerID) = await Sell(site, p);
+
+        Assert.Equal(2, receipt.GetArrayLength());
+        Assert.All(receipt.EnumerateArray(), line =>
+        {
+            Assert.Equal(ledgerID, line.GetProperty("ledgerID").GetString());
+            Assert.Equal("Tester", line.GetProperty("name").GetString());
+            Assert.Equal(500m, line.GetProperty("CashAmount").GetDecimal());
+        });
+        var priced = receipt.EnumerateArray().Single(l => l.GetProperty("qty").GetDecimal() == 2);
+        Assert.Equal(50m, priced.GetProperty("price").GetDecimal());
+        Assert.Equal(0.5m, priced.GetProperty("producePacksInKG")[0].GetDecimal());
+        var loose = receipt.EnumerateArray().Single(l => l.GetProperty("qty").GetDecimal() == 3);
+        Assert.Equal(40m, loose.GetProperty("pricePerKG").GetDecimal());
+        Assert.Equal(JsonValueKind.Null, loose.GetProperty("price").ValueKind);
+
+        Assert.Equal((16m, 8m), await Shop.Levels(site, p));
+    }
+
+    [Fact]
+    public async Task ReturnsFindTheSaleRemoveALineAndChangeAProduct()
+    {
+        var site = await Site.SignedIn();
+        Assert.Contains("RemoveOrder", await site.Text("Return/Purchase"));
+        var p = await Shop.NewProduct(site);
+        var other = await Shop.NewProduct(site, price: 70);
+        await Shop.Stock(site, p, kilos: 20, packs: 10);
+        await Shop.Stock(site, other, kilos: 30, packs: 12);
+        var (_, ledgerID) = await Sell(site, p);
+
+        var sale = (await site.Json("Return/loadLedger?searchD=" + ledgerID))[0];
+        Assert.Equal(100m, sale.GetProperty("grandTotal").GetDecimal());
+        var line = sale.GetProperty("details").EnumerateArray().Single();
+        var lineID = line.GetProperty("ledgerDetailsID").GetString();
+        Assert.Equal(2m, line.GetProperty("qty").GetDecimal());
+
+        Assert.Equal("Return", await site.Text("Return/changeProduct", ("ledgerDetailsID", lineID), ("priceID", other.PriceID),
+            ("productID", other.ProductID), ("qty", "4"), ("minusKGinOverAllStocks", "2")));
+        Assert.Equal((28m, 8m), await Shop.Levels(site, other));
+        line = (await site.Json("Return/loadLedger?searchD=" + ledgerID))[0].GetProperty("details").EnumerateArray().Single();
+        Assert.Equal((other.PriceID, 4m), (line.GetProperty("priceID").GetString(), line.GetProperty("qty").GetDecimal()));
+
+        Assert.Equal("Deleted", await site.Text("Return/RemoveOrder", ("ledgerDetailsID", lineID), ("productID", other.ProductID),
+            ("qtyToAdd", "4"), ("priceID", other.PriceID)));
+        Assert.Equal((32m, 12m), await Shop.Levels(site, other));
+        Assert.Empty((await site.Json("Return/loadLedger?searchD=" + ledgerID))[0].GetProperty("details").EnumerateArray());
+        Assert.Contains(other.ProductID, await site.Text("Return/loadProducts"));
+    }
+
+    [Fact]
+    public async Task RemovingAnUnknownLineIsAnError()
+    {
+        var site = await Site.SignedIn();
+        Assert.Equal("Error in the system", await site.Text("Return/RemoveOrder", ("ledgerDetailsID", "none"), ("productID", "none"),
+            ("qtyToAdd", "1"), ("priceID", "none")));
+    }
+
+    [Fact]
+    public async Task PurchasePageWithoutSessionLandsOnLogin()
+    {
+        Assert.True(await Site.OnLogin(new Site().Get("Return/Purchase")));
+    }
+}
+
+/// <summary>
+/// loadVegeProducts serializes the products with every related row through lazy loading, and the
+/// answer grows with every path through the rows; run.sh runs this class alone on a fresh database,
+/// before the other tests.
+/// </summary>
+[Trait("Database", "fresh")]
+public class VegeProductsTests
+{
+    [Fact]
+    public async Task LoadVegeProductsAnswersProductsWithTheirRelatedRows()
+    {
+        var site = await Site.SignedIn();
+        var p = await Shop.NewProduct(site);
+        await Shop.Stock(site, p, kilos: 20, packs: 10);
+        await SalesTests.Sell(site, p);
+
+        var product = (await site.Json("Transaction/loadVegeProducts")).EnumerateArray()
+            .Single(e => e.GetProperty("productID").GetString() == p.ProductID);
+        Assert.Equal("Kaagapay", product.GetProperty("category").GetProperty("catName").GetString());
+        var statuses = product.GetProperty("ledgerDetails").EnumerateArray().Select(d => d.GetProperty("transactionStatusID").GetInt32());
+        Assert.Equal(new[] { 1002, 1003 }, statuses.OrderBy(s => s));
+        Assert.Equal(p.PriceID, product.GetProperty("ProductPrices")[0].GetProperty("priceID").GetString());
+    }
+}
