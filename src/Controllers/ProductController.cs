@@ -521,7 +521,7 @@ namespace POS.Controllers
             {
                 return File(cover, "image/jpeg");
             }
-            return File("~/images/noimage.png", "image/png");
+            return File(Server.MapPath("~/images/noimage.png"), "image/png");
         }
 
         public byte[] GetImageFromDataBase(string id)

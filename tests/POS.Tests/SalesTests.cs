@@ -90,8 +90,8 @@ public class SalesTests
 }
 
 /// <summary>
-/// loadVegeProducts serializes the products with every related row through lazy loading, and the
-/// answer grows with every path through the rows; run.sh runs this class alone on a fresh database,
+/// loadVegeProducts and UpdatePic serialize the products with every related row through lazy loading,
+/// and the answer grows with every path through the rows; run.sh runs this class alone on a fresh database,
 /// before the other tests.
 /// </summary>
 [Trait("Database", "fresh")]
@@ -111,5 +111,15 @@ public class VegeProductsTests
         var statuses = product.GetProperty("ledgerDetails").EnumerateArray().Select(d => d.GetProperty("transactionStatusID").GetInt32());
         Assert.Equal(new[] { 1002, 1003 }, statuses.OrderBy(s => s));
         Assert.Equal(p.PriceID, product.GetProperty("ProductPrices")[0].GetProperty("priceID").GetString());
+    }
+
+    [Fact]
+    public async Task UpdatePicStoresThePicture()
+    {
+        var site = await Site.SignedIn();
+        var p = await Shop.NewProduct(site);
+        var bytes = new byte[] { 0xFF, 0xD8, 0xFF, 9, 8, 7 };
+        Assert.Contains(p.ProductID, await (await ProductTests.UpdatePic(site, p.ProductID, bytes)).Content.ReadAsStringAsync());
+        Assert.Equal(bytes, await (await site.Get("Product/RetrieveImage?id=" + p.ProductID)).Content.ReadAsByteArrayAsync());
     }
 }

@@ -37,6 +37,8 @@ public class Site
 
     public Task<HttpResponseMessage> Post(string path, HttpContent content) => client.PostAsync(path, content);
 
+    public Task<HttpResponseMessage> Send(HttpRequestMessage request) => client.SendAsync(request);
+
     public async Task<string> Text(string path) => await Ok(await Get(path));
 
     public async Task<string> Text(string path, params (string Name, string Value)[] fields) => await Ok(await Post(path, fields));
