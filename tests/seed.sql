@@ -7,3 +7,7 @@ INSERT INTO dbo."trefBrgy" ("id", "brgyCode", "brgyDesc", "regCode", "provCode",
     (1, 9000101, 'POBLACION', 1, 11, 90001),
     (2, 9000102, 'SAN ISIDRO', 1, 11, 90001),
     (3, 9000201, 'MABINI', 1, 11, 90002);
+
+-- A product whose stocks were never set (the site always stores 0 for a new product).
+INSERT INTO dbo."product" ("productID", "productName", "categoryID", "isActive", "stocks", "unit") VALUES
+    ('PID-NULLSTOCK', 'Seeded without stocks', 2, true, NULL, 'kg');

@@ -9,13 +9,13 @@ public static class Shop
 
     /// <summary>Saves a product (category 2 Kaagapay through cmdSaveProduct, 1 Pasalubong through
     /// cmdSaveProductPasalubong) and reads its IDs back from loadProducts.</summary>
-    public static async Task<Product> NewProduct(Site site, int categoryID = 2, decimal price = 50)
+    public static async Task<Product> NewProduct(Site site, int categoryID = 2, decimal price = 50, int? prodID = null)
     {
         var name = Site.Unique("prod");
         var barcode = Site.Unique("bc");
         var action = categoryID == 1 ? "Product/cmdSaveProductPasalubong" : "Product/cmdSaveProduct";
         await site.Text(action, ("productName", name), ("price", price.ToString()), ("cost", "30"), ("barcode", barcode),
-            ("unit", "kg"), ("categoryID", categoryID.ToString()));
+            ("unit", "kg"), ("categoryID", categoryID.ToString()), ("prodID", prodID?.ToString() ?? ""));
         var saved = Find(await site.Json("Product/loadProducts"), name);
         return new Product(name, saved.GetProperty("productID").GetString(),
             saved.GetProperty("pricesH")[0].GetProperty("priceID").GetString(), barcode);
