@@ -18,8 +18,6 @@ namespace POS.Controllers
         /// </summary>
         public ActionResult chartTableSellPerCom( DateTime startDate, DateTime endDate)
         {
-            // sumOfKilos below uses this date, not the requested range, so its kilograms are
-            // always for today.
             DateTime dt = DateTime.Now.Date;  
             DateTime dt2 = DateTime.Now.Date.AddDays(1);
             // Every row that passes the filter gives the key true, so this makes at most one
@@ -68,7 +66,7 @@ namespace POS.Controllers
                                       },
                     sumOfKilos = (from ledD2 in db.ledgerDetails
                                   from prodP2 in db.ProductPrices
-                                  where ledD2.priceID == prodP2.priceID && DbFunctions.TruncateTime(ledD2.ledger.logDate) == dt && prodP2.product.categoryID != 1
+                                  where ledD2.priceID == prodP2.priceID && DbFunctions.TruncateTime(ledD2.ledger.logDate) >= startDate.Date && DbFunctions.TruncateTime(ledD2.ledger.logDate) <= endDate.Date && prodP2.product.categoryID != 1
                                   select ledD2.qty * prodP2.producePacksInKG).Sum()
                 }).Take(1)
             });

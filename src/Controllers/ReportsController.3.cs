@@ -19,8 +19,6 @@ namespace POS.Controllers
         {
 
 
-            // dt is the server's current date, not searchD. Only sumOfKilos uses it, so kilos are
-            // always today's whatever day is requested.
             DateTime dt = DateTime.Now.Date;
             dt.AddDays(1);
            
@@ -68,7 +66,7 @@ namespace POS.Controllers
                                                     sumOfKilos = (from ledD2 in db.ledgerDetails
                                                                   from prodP2 in db.ProductPrices
                                                                   where ledD2.priceID == prodP2.priceID
-                                                                  && DbFunctions.TruncateTime(ledD2.ledger.logDate) == dt
+                                                                  && DbFunctions.TruncateTime(ledD2.ledger.logDate) == DbFunctions.TruncateTime(searchD)
                                                                   && prodP2.product.categoryID != 1
 
                                                                   select ledD2.qty * prodP2.producePacksInKG

@@ -181,3 +181,20 @@ INSERT INTO dbo."transactionStatus" ("transactionStatusID", "transactionStatusDe
 INSERT INTO dbo."category" ("categoryID", "catName") VALUES
     (1, 'Pasalubong'),
     (2, 'Kaagapay');
+
+-- The month-end procedure: per product (outside category 1) with ledger lines in ledgers of the
+-- month, the month's kilos (qty x the price's producePacksInKG), sales (qty x pricePerKG),
+-- spoilage and resiko kilos.
+CREATE FUNCTION dbo."sp_InventoyEndCall"("monthCode" integer)
+RETURNS TABLE ("productName" text, "stocks" numeric, "spoilage" text, "Month" integer, "SumOfKilos" numeric,
+               "totalPricerPerProd" numeric, "spoilageKG" numeric, "resiko" numeric)
+LANGUAGE sql AS $$
+    SELECT p."productName", p."stocks", p."spoilage", $1,
+           SUM(d."qty" * pp."producePacksInKG"), SUM(d."qty" * d."pricePerKG"), SUM(d."spoilageKG"), SUM(d."resikoKG")
+    FROM dbo."ledgerDetails" d
+    JOIN dbo."ledger" l ON l."ledgerID" = d."ledgerID"
+    JOIN dbo."product" p ON p."productID" = d."productID"
+    LEFT JOIN dbo."ProductPrice" pp ON pp."priceID" = d."priceID"
+    WHERE date_part('month', l."logDate") = $1 AND p."categoryID" IS DISTINCT FROM 1
+    GROUP BY p."productID", p."productName", p."stocks", p."spoilage"
+$$;

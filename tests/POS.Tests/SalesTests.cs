@@ -90,8 +90,8 @@ public class SalesTests
 }
 
 /// <summary>
-/// loadVegeProducts and UpdatePic serialize the products with every related row through lazy loading,
-/// and the answer grows with every path through the rows; run.sh runs this class alone on a fresh database,
+/// loadVegeProducts, UpdatePic and loadInventoryLogsSpecificDate serialize entities with every related
+/// row through lazy loading, and the answer grows with every path through the rows; run.sh runs this class alone on a fresh database,
 /// before the other tests.
 /// </summary>
 [Trait("Database", "fresh")]
@@ -121,5 +121,23 @@ public class VegeProductsTests
         var bytes = new byte[] { 0xFF, 0xD8, 0xFF, 9, 8, 7 };
         Assert.Contains(p.ProductID, await (await ProductTests.UpdatePic(site, p.ProductID, bytes)).Content.ReadAsStringAsync());
         Assert.Equal(bytes, await (await site.Get("Product/RetrieveImage?id=" + p.ProductID)).Content.ReadAsByteArrayAsync());
+    }
+
+    [Fact]
+    public async Task InventoryLogsOfADayListTheirEntries()
+    {
+        var site = await Site.SignedIn();
+        var veg = await Shop.NewProduct(site);
+        var town = Site.Unique("Town ");
+        foreach (var (kilos, amount) in new[] { (10m, 3m), (20m, 2m) })
+            await site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", veg.ProductID), ("inventLogs[0].stocks", kilos.ToString()),
+                ("inventLogs[0].amount", amount.ToString()), ("inventLogs[0].producerID", "F-9"), ("inventLogs[0].producerName", "Farmer"),
+                ("inventLogs[0].cityMunicipality", town), ("inventLogs[0].barangay", "CENTRO"), ("inventLogs[0].logDate", "2024-08-01"));
+
+        var place = (await site.Json("Reports/loadInventoryLogsSpecificDate?searchD=2024-08-01")).EnumerateArray()
+            .Single(g => g.GetProperty("municipalityName").GetString() == town);
+        Assert.Equal(70m, place.GetProperty("grandTotal").GetDecimal());
+        Assert.Equal(2, place.GetProperty("listArr").GetArrayLength());
+        Assert.Equal(new[] { 10m, 20m }, place.GetProperty("listMun").EnumerateArray().Select(l => l.GetProperty("deposit").GetDecimal()).OrderBy(x => x));
     }
 }

@@ -1,6 +1,10 @@
 using System.Net;
 using System.Text.Json;
 
+// The reports sum a whole day or month of the shared database: tests run one at a time, so a
+// report read before and after a test's own sale differs by that sale alone.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace POS.Tests;
 
 /// <summary>
