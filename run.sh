@@ -64,6 +64,7 @@ http {
         root $site;
         location / {
             fastcgi_pass 127.0.0.1:$fcgi_port;
+            fastcgi_read_timeout 300s;
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
