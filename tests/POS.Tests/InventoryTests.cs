@@ -51,8 +51,7 @@ public class InventoryTests
     public async Task FirstDeliveryOnANullStockSetsIt()
     {
         var site = await Site.SignedIn();
-        await site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", "PID-NULLSTOCK"), ("inventLogs[0].stocks", "7"),
-            ("inventLogs[0].producerID", "F-2"), ("inventLogs[0].logDate", Today));
+        await Shop.Deliver(site, "PID-NULLSTOCK", 7);
         Assert.Equal(7m, (await site.Json("Product/ManualModeGetStocks?pid=PID-NULLSTOCK"))[0].GetProperty("stocks").GetDecimal());
     }
 
@@ -62,8 +61,7 @@ public class InventoryTests
         var site = await Site.SignedIn();
         Assert.Contains("removeSpoilagePerPrice", await site.Text("Inventory/Details"));
         var p = await Shop.NewProduct(site);
-        await site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", p.ProductID), ("inventLogs[0].stocks", "30"),
-            ("inventLogs[0].producerID", "F-3"), ("inventLogs[0].logDate", Today));
+        await Shop.Deliver(site, p.ProductID, 30);
 
         // A new price has no spoilage count yet, so the first production sets the figures; the next adds to them.
         foreach (var pp in new[] { "10", "4" })

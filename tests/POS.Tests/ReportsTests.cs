@@ -31,12 +31,6 @@ public class ReportsTests
         return p;
     }
 
-    private static Task Deliver(Site site, Shop.Product p, string day, string town, string farmer, string producerID, decimal kilos, decimal amount, string classType = "A") =>
-        site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", p.ProductID), ("inventLogs[0].stocks", kilos.ToString()),
-            ("inventLogs[0].amount", amount.ToString()), ("inventLogs[0].producerID", producerID), ("inventLogs[0].producerName", farmer),
-            ("inventLogs[0].cityMunicipality", town), ("inventLogs[0].barangay", "CENTRO"), ("inventLogs[0].classType", classType),
-            ("inventLogs[0].logDate", day));
-
     [Fact]
     public async Task SalesReportsAddUpTheDaysSales()
     {
@@ -108,9 +102,9 @@ public class ReportsTests
         var town = Site.Unique("Town ");
         var veg = await Shop.NewProduct(site);
         var gift = await Shop.NewProduct(site, categoryID: 1);
-        await Deliver(site, veg, day, town, "Farmer One", "F-1", kilos: 10, amount: 3);
-        await Deliver(site, veg, day, town, "Farmer Two", "F-2", kilos: 20, amount: 2);
-        await Deliver(site, gift, day, town, "Maker", "", kilos: 5, amount: 8);
+        await Shop.Deliver(site, veg.ProductID, 10, day, town, "Farmer One", "F-1", amount: 3);
+        await Shop.Deliver(site, veg.ProductID, 20, day, town, "Farmer Two", "F-2", amount: 2);
+        await Shop.Deliver(site, gift.ProductID, 5, day, town, "Maker", "", amount: 8);
 
         var place = (await site.Json($"Reports/loadInventoryLogs?startDate={day}&endDate={day}")).EnumerateArray()
             .Single(g => g.GetProperty("municipalityName").GetString() == town);
@@ -135,9 +129,9 @@ public class ReportsTests
         var range = $"startDate={day}&endDate={day}";
         var veg = await Shop.NewProduct(site);
         var (one, two) = (Site.Unique("Farmer "), Site.Unique("Farmer "));
-        await Deliver(site, veg, day, "T", one, "F-1", kilos: 10, amount: 1);
-        await Deliver(site, veg, day, "T", one, "F-1", kilos: 50, amount: 1, classType: "Sack");
-        await Deliver(site, veg, day, "T", two, "F-2", kilos: 30, amount: 1);
+        await Shop.Deliver(site, veg.ProductID, 10, day, "T", one, "F-1", amount: 1);
+        await Shop.Deliver(site, veg.ProductID, 50, day, "T", one, "F-1", amount: 1, classType: "Sack");
+        await Shop.Deliver(site, veg.ProductID, 30, day, "T", two, "F-2", amount: 1);
 
         var commodities = (await site.Json("Reports/chartTopPurCommodity?" + range)).EnumerateArray()
             .ToDictionary(r => r.GetProperty("classType").GetString(), r => r.GetProperty("sum").GetDecimal());

@@ -130,9 +130,7 @@ public class VegeProductsTests
         var veg = await Shop.NewProduct(site);
         var town = Site.Unique("Town ");
         foreach (var (kilos, amount) in new[] { (10m, 3m), (20m, 2m) })
-            await site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", veg.ProductID), ("inventLogs[0].stocks", kilos.ToString()),
-                ("inventLogs[0].amount", amount.ToString()), ("inventLogs[0].producerID", "F-9"), ("inventLogs[0].producerName", "Farmer"),
-                ("inventLogs[0].cityMunicipality", town), ("inventLogs[0].barangay", "CENTRO"), ("inventLogs[0].logDate", "2024-08-01"));
+            await Shop.Deliver(site, veg.ProductID, kilos, "2024-08-01", town, amount: amount);
 
         var place = (await site.Json("Reports/loadInventoryLogsSpecificDate?searchD=2024-08-01")).EnumerateArray()
             .Single(g => g.GetProperty("municipalityName").GetString() == town);

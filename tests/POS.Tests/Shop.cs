@@ -21,13 +21,18 @@ public static class Shop
             saved.GetProperty("pricesH")[0].GetProperty("priceID").GetString(), barcode);
     }
 
-    /// <summary>A delivery of kilos (Inventory/updateStocksOverAll), then packs of kgPerPack on the
-    /// product's price (Inventory/updateStocks).</summary>
+    /// <summary>One delivery row through Inventory/updateStocksOverAll.</summary>
+    public static Task Deliver(Site site, string productID, decimal kilos, string day = null, string town = "TOWN", string farmer = "Farmer",
+        string producerID = "P1", decimal amount = 10, string classType = "A") =>
+        site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", productID), ("inventLogs[0].stocks", kilos.ToString()),
+            ("inventLogs[0].amount", amount.ToString()), ("inventLogs[0].producerID", producerID), ("inventLogs[0].producerName", farmer),
+            ("inventLogs[0].cityMunicipality", town), ("inventLogs[0].barangay", "CENTRO"), ("inventLogs[0].classType", classType),
+            ("inventLogs[0].logDate", day ?? DateTime.Now.ToString("yyyy-MM-dd")));
+
+    /// <summary>A delivery of kilos, then packs of kgPerPack on the product's price (Inventory/updateStocks).</summary>
     public static async Task Stock(Site site, Product p, decimal kilos, decimal packs, decimal kgPerPack = 0.5m)
     {
-        await site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", p.ProductID), ("inventLogs[0].stocks", kilos.ToString()),
-            ("inventLogs[0].amount", "10"), ("inventLogs[0].producerID", "P1"), ("inventLogs[0].producerName", "Farmer"),
-            ("inventLogs[0].logDate", DateTime.Now.ToString("yyyy-MM-dd")));
+        await Deliver(site, p.ProductID, kilos);
         await site.Text("Inventory/updateStocks", ("priceID", p.PriceID), ("productID", p.ProductID), ("PP", packs.ToString()), ("SP", "0"),
             ("description", "packed"), ("productInKg", kgPerPack.ToString()), ("productUnit", "pack"));
     }
