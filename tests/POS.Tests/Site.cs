@@ -18,7 +18,11 @@ public class Site
 
     public Site()
     {
-        client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url) };
+        client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() })
+        {
+            BaseAddress = new Uri(Url),
+            Timeout = TimeSpan.FromMinutes(5)   // a report's first request compiles its query
+        };
     }
 
     public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..10];
