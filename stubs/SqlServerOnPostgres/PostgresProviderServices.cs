@@ -6,7 +6,6 @@ using System.Data.Common;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
-using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.SqlServer;
 using System.Linq;
 using Npgsql;
