@@ -44,7 +44,7 @@ start_db() {   # $1 = fresh: drop and load the database anew
 }
 
 start_site() {
-    mkdir -p "$state/nginx" "$TMPDIR"
+    mkdir -p "$state/nginx"
     cat > "$state/nginx.conf" <<CONF
 user root;
 daemon off;
@@ -101,7 +101,7 @@ case "${1:-}" in
         start_site
         psql_pos -d pos -f "$here/tests/seed.sql"
         export POS_URL="http://127.0.0.1:$web_port"
-        # loadVegeProducts answers every path through the rows, so its test runs first, on a fresh database.
+        # Actions that serialize whole entities answer every path through the rows: their tests run first, on a fresh database.
         dotnet test "$here/tests/POS.Tests/POS.Tests.csproj" -nologo --filter "Database=fresh"
         dotnet test "$here/tests/POS.Tests/POS.Tests.csproj" -nologo --no-build --filter "Database!=fresh"
         ;;
