@@ -63,21 +63,21 @@ public class InventoryTests
         var p = await Shop.NewProduct(site);
         await Shop.Deliver(site, p.ProductID, 30);
 
+        async Task<JsonElement> Price() =>
+            Row(Shop.Find(await site.Json("Return/loadProducts"), p.Name).GetProperty("pricesH"), p.ProductID).Value;
+
         // A new price has no spoilage count yet, so the first production sets the figures; the next adds to them.
         foreach (var pp in new[] { "10", "4" })
             await site.Text("Inventory/updateStocks", ("priceID", p.PriceID), ("productID", p.ProductID), ("PP", pp), ("SP", "2"),
                 ("description", "packed"), ("productInKg", "0.25"), ("productUnit", "tray"));
 
-        var price = Row((await site.Json("Return/loadProducts")).EnumerateArray()
-            .Single(x => x.GetProperty("productID").GetString() == p.ProductID).GetProperty("pricesH"), p.ProductID).Value;
+        var price = await Price();
         Assert.Equal((14m, 4m, 0.5m, "tray"), (price.GetProperty("producePacks").GetDecimal(), price.GetProperty("spoilageInPacks").GetDecimal(),
             price.GetProperty("producePacksInKG").GetDecimal(), price.GetProperty("unit").GetString()));
         Assert.Equal((26m, 14m), await Shop.Levels(site, p));
 
         Assert.Equal("\"succes\"", await site.Text("Inventory/removeSpoilagePerPrice", ("priceID", p.PriceID)));
-        price = Row((await site.Json("Return/loadProducts")).EnumerateArray()
-            .Single(x => x.GetProperty("productID").GetString() == p.ProductID).GetProperty("pricesH"), p.ProductID).Value;
-        Assert.Equal(0m, price.GetProperty("spoilageInPacks").GetDecimal());
+        Assert.Equal(0m, (await Price()).GetProperty("spoilageInPacks").GetDecimal());
     }
 
     [Fact]
