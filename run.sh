@@ -77,7 +77,7 @@ CONF
     echo $! > "$state/fastcgi.pid"
     nginx -c "$state/nginx.conf" > "$state/nginx.log" 2>&1 &
     for _ in $(seq 1 120); do
-        curl -s -o /dev/null "http://127.0.0.1:$web_port/Administrator/Login" && return 0
+        curl -sf -o /dev/null "http://127.0.0.1:$web_port/Administrator/Login" && return 0
         sleep 1
     done
     echo "the site did not answer; see $state/fastcgi.log" >&2
