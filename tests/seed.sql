@@ -24,3 +24,15 @@ INSERT INTO dbo."ledger" ("ledgerID", "logDate", "Uid", "CashAmount") VALUES
     ('LID-SEED-PAST', '2025-02-03 10:00', 'UN-SEED', 300);
 INSERT INTO dbo."ledgerDetails" ("ledgerDetailsID", "qty", "productID", "ledgerID", "priceID", "transactionStatusID", "pricePerKG", "produceKG") VALUES
     ('LDID-SEED-PAST', 4, 'PID-SEED', 'LID-SEED-PAST', 'PRI-SEED', 1002, 60, 0.25);
+
+-- Two producers stored in the reverse order of their IDs.
+INSERT INTO dbo."producer" ("prodID", "producerName") VALUES (900002, 'Paged seed B'), (900001, 'Paged seed A');
+
+-- This month a year ago: a sale of PID-SEED (3 packs at 60) and 5 kg of spoilage of a Pasalubong product.
+INSERT INTO dbo."product" ("productID", "productName", "categoryID", "isActive", "stocks", "unit") VALUES
+    ('PID-SEED-GIFT', 'Seeded spoilage a year ago', 1, true, 10, 'pcs');
+INSERT INTO dbo."ledger" ("ledgerID", "logDate", "Uid", "CashAmount") VALUES
+    ('LID-SEED-LASTYEAR', now() - interval '1 year', 'UN-SEED', 180);
+INSERT INTO dbo."ledgerDetails" ("ledgerDetailsID", "qty", "productID", "ledgerID", "priceID", "transactionStatusID", "pricePerKG", "produceKG", "spoilageKG") VALUES
+    ('LDID-SEED-LASTYEAR-1', 3, 'PID-SEED', 'LID-SEED-LASTYEAR', 'PRI-SEED', 1002, 60, 0.25, NULL),
+    ('LDID-SEED-LASTYEAR-2', NULL, 'PID-SEED-GIFT', 'LID-SEED-LASTYEAR', NULL, 1004, NULL, NULL, 5);

@@ -2,6 +2,7 @@ using POS.Models;
 using System;
 using System.Linq;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
 
 
@@ -39,15 +40,22 @@ namespace POS.Controllers
 
 
                     string user = acc.uname;
-                    string pass = acc.upass;
+                    string pass = acc.upass ?? "";
 
-                    var sign_in = db.users.SingleOrDefault(e => e.uname == user && e.upass == pass);
+                    var sign_in = db.users.SingleOrDefault(e => e.uname == user);
 
-                    if (sign_in != null)
+                    // An account stored before passwords were hashed holds it in plain text: its first sign-in hashes it.
+                    if (sign_in != null && !IsHashed(sign_in.upass) && sign_in.upass == pass)
+                    {
+                        sign_in.upass = Crypto.HashPassword(pass);
+                        db.SaveChanges();
+                    }
+
+                    if (sign_in != null && Crypto.VerifyHashedPassword(sign_in.upass, pass))
                     {
 
                         Session["UID"] = sign_in.Uid;
-                        Session["Uname"] = sign_in.name.ToUpper();
+                        Session["Uname"] = sign_in.name?.ToUpper();
                         return Redirect("../Transaction/Order");
                     }
                     else
@@ -71,13 +79,13 @@ namespace POS.Controllers
             }
         }
 
-        [AllowAnonymous]
+        [HttpPost, ValidateAntiForgeryToken, AllowAnonymous]
         public ActionResult RegisterAccount(user u)
         {
             string ShortGuid;
             Guid guid = Guid.NewGuid();
 
-            ShortGuid = guid.ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            ShortGuid = guid.ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
 
             if (u.uname == null)
                 return RedirectToAction("Login", "Administrator");
@@ -90,6 +98,7 @@ namespace POS.Controllers
             }
 
             u.Uid = "UN" + ShortGuid + DateTime.Now.ToString("ssfff");
+            u.upass = Crypto.HashPassword(u.upass ?? "");
 
             db.users.Add(u);
             db.SaveChanges();
@@ -99,11 +108,33 @@ namespace POS.Controllers
 
         }
 
+        // Crypto.HashPassword's value is 49 bytes in base64.
+        private static bool IsHashed(string upass)
+        {
+            try
+            {
+                return upass != null && Convert.FromBase64String(upass).Length == 49;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+        }
+
         [HttpGet]
         public ActionResult SignOut()
         {
             Session.RemoveAll();
             return RedirectToAction("Login");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

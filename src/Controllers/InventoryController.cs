@@ -15,12 +15,13 @@ namespace POS.Controllers
         {
             return View();
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult updateStocks(string priceID, string productID , decimal PP , decimal SP, string description, decimal productInKg, string productUnit)
         {
             ProductPrice data = db.ProductPrices.FirstOrDefault(d => d.priceID == priceID);
             if (data != null)
             {
-                if (data.producePacks == null || data.spoilageInPacks == null || data.producePacksInKG == null)
+                if (data.producePacks == null && data.spoilageInPacks == null && data.producePacksInKG == null)
                 {
                     data.producePacks = PP;
                     data.spoilageInPacks = SP;
@@ -29,9 +30,9 @@ namespace POS.Controllers
                 }
                 else
                 {
-                    data.producePacks = data.producePacks + PP;
-                    data.spoilageInPacks = data.spoilageInPacks + SP;
-                    data.producePacksInKG = data.producePacksInKG + productInKg;
+                    data.producePacks = (data.producePacks ?? 0) + PP;
+                    data.spoilageInPacks = (data.spoilageInPacks ?? 0) + SP;
+                    data.producePacksInKG = (data.producePacksInKG ?? 0) + productInKg;
                     data.unit = productUnit;
                 }
 
@@ -41,7 +42,7 @@ namespace POS.Controllers
             {
                 if (product.stocks == null)
                 {
-                    product.stocks = SP;
+                    product.stocks = -SP;
                 }
                 else
                 {
@@ -60,6 +61,7 @@ namespace POS.Controllers
             db.SaveChanges();
             return Json("success", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult updateStocksOverAll(List<InventoryLogsModel> inventLogs)
         {
           
@@ -120,6 +122,7 @@ namespace POS.Controllers
             db.SaveChanges();
             return Json("success", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult removeSpoilageItems(string priceID ,string prodID, decimal txtSpoilageItems, decimal itemCount , string txtDescriptionByItem)
         {
             ledger forLedger = new ledger();
@@ -130,7 +133,7 @@ namespace POS.Controllers
             { 
                 if (data.producePacksInKG == null)
                 {
-                    data.producePacks = txtSpoilageItems;
+                    data.producePacks = data.producePacks - txtSpoilageItems;
                     forLedgerDetail.priceID = priceID;
                 }
                 else
@@ -147,7 +150,7 @@ namespace POS.Controllers
             {
                 if (prod.stocks == null)
                 {
-                    prod.stocks = itemCount;
+                    prod.stocks = -itemCount;
                 }else
                 {
                     prod.stocks = prod.stocks - itemCount;
@@ -155,7 +158,7 @@ namespace POS.Controllers
                
             }
             DateTime t = DateTime.Now;
-            var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
             var ledgerID = "SPO" + subIDmain + DateTime.Now.ToString("ssfff");
             forLedger.ledgerID = ledgerID;
             forLedger.logDate = t;
@@ -178,6 +181,7 @@ namespace POS.Controllers
 
             return Json("success", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult removeSpoilageByKg(string prodID, decimal txtKG, string txtDescription)
         {
             var prod = db.products.FirstOrDefault(x => x.productID == prodID);
@@ -186,7 +190,7 @@ namespace POS.Controllers
 
                 ledger leg = new ledger();
                 DateTime t = DateTime.Now;
-                var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+                var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
                 var ledgerID = "SPO" + subIDmain + DateTime.Now.ToString("ssfff");
                 leg.ledgerID = ledgerID;
                 leg.logDate = t;
@@ -208,6 +212,7 @@ namespace POS.Controllers
             db.SaveChanges();
             return Json("success", JsonRequestBehavior.AllowGet);
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult removeSpoilagePerPrice(string priceID)
         {
             var data = db.ProductPrices.FirstOrDefault(x => x.priceID == priceID);
@@ -264,6 +269,7 @@ namespace POS.Controllers
             });
             return Content(json, "application/json");
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult cmdAddNonVerifiedBeneficiary(NonVerifiedBeneficiary NVB)
         {
             NVB.Uid = (Session["UID"].ToString());
@@ -308,6 +314,7 @@ namespace POS.Controllers
         }
 
 
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult resika(string prodID, decimal txtKGresika, decimal txtPriceresika, decimal txtResika, string txtDescriptionresika, DateTime txtDateResika)
         {
             var prod = db.products.FirstOrDefault(x => x.productID == prodID);
@@ -316,7 +323,7 @@ namespace POS.Controllers
 
                 ledger leg = new ledger();
                 DateTime t = DateTime.Now;
-                var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+                var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
                 var ledgerID = "RES" + subIDmain + DateTime.Now.ToString("ssfff");
                 leg.ledgerID = ledgerID;
                 leg.logDate = txtDateResika;
@@ -347,6 +354,7 @@ namespace POS.Controllers
         {
             return View();
         }
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult bulkResiko(List<bulkResiko> br)
         {
          
@@ -358,7 +366,7 @@ namespace POS.Controllers
 
                     ledger leg = new ledger();
                     DateTime t = DateTime.Now;
-                    var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+                    var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
                     var ledgerID = "RES" + subIDmain + DateTime.Now.ToString("ssfff");
                     leg.ledgerID = ledgerID;
                     leg.logDate = x.txtDateResika;
@@ -383,6 +391,15 @@ namespace POS.Controllers
             db.SaveChanges();
             return Json("success", JsonRequestBehavior.AllowGet);
 
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -43,6 +43,7 @@ namespace POS.Controllers
             return Content(json, "application/json");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdSaveProducers(producer producer)
         {
             string date = DateTime.Now.ToString();
@@ -84,7 +85,7 @@ namespace POS.Controllers
                     producers.rawMaterialUsed,
                     max = db.producers.Count(),
 
-                }).Take(p).OrderBy(w => w.prodID);
+                }).OrderBy(w => w.prodID).Take(p);
 
             string json = JsonConvert.SerializeObject(query, Formatting.None, new JsonSerializerSettings()
             {
@@ -112,7 +113,7 @@ namespace POS.Controllers
                     producers.producerName,
                     producers.productDescription,
                     producers.rawMaterialUsed,
-                }).Take(p);
+                }).OrderBy(w => w.prodID).Take(p);
 
 
             string json = JsonConvert.SerializeObject(q1, Formatting.None, new JsonSerializerSettings()
@@ -121,6 +122,15 @@ namespace POS.Controllers
             });
 
             return Content(json, "application/json");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 

@@ -23,6 +23,7 @@ namespace POS.Controllers
             return View();
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdChangeProductStatus(string productID,bool status)
         {
             product cat = db.products.FirstOrDefault(x => x.productID == productID);
@@ -42,6 +43,7 @@ namespace POS.Controllers
             return Json("success", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdUpdatePriceStatus(string priceID, bool status)
         {
             ProductPrice cat = db.ProductPrices.FirstOrDefault(x => x.priceID == priceID);
@@ -61,11 +63,12 @@ namespace POS.Controllers
             return Json("success", JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdAddProductPrices(string prod_ID, decimal price,string barcodeID, decimal cost)
         {
 
             var logDateTime = DateTime.Now;
-            var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
             var priceID = "PRI-" + gu + DateTime.Now.ToString("ssfff");
             product pz = db.products.FirstOrDefault(d => d.productID == prod_ID);
             if(pz.unit!= null && pz.categoryID!= 2)
@@ -139,7 +142,7 @@ namespace POS.Controllers
                     h.get.commodityId,
                     h.get.producer.producerName,
                     amount = h.get.inventroyLogs.Where(x => x.producerID == h.get.productID).Select(a => a.amount),
-                    totalSpoil = db.ledgerDetails.Where(x => x.productID == h.get.productID && x.ledger.logDate.Value.Month == dt.Month)
+                    totalSpoil = db.ledgerDetails.Where(x => x.productID == h.get.productID && x.ledger.logDate.Value.Month == dt.Month && x.ledger.logDate.Value.Year == dt.Year)
 .Select(i => i.spoilageKG).Sum(),
                     categoryList = new
                     {
@@ -158,7 +161,7 @@ namespace POS.Controllers
                         pri.producePacks,
                         pri.unit,
                         pri.producePacksInKG,
-                        spoilageInPacks = pri.product.ledgerDetails.Where(x => x.priceID == pri.priceID && x.transactionStatusID == 1004 && x.ledger.logDate.Value.Month == dt.Month&&x.product.categoryID!= 1).Select(xq => xq.spoilageKG).Sum(),
+                        spoilageInPacks = pri.product.ledgerDetails.Where(x => x.priceID == pri.priceID && x.transactionStatusID == 1004 && x.ledger.logDate.Value.Month == dt.Month && x.ledger.logDate.Value.Year == dt.Year&&x.product.categoryID!= 1).Select(xq => xq.spoilageKG).Sum(),
                         pri.priceHistory.barcodeID,
                         pri.priceHistory.cost,
                     })
@@ -302,11 +305,12 @@ namespace POS.Controllers
 
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdSaveProduct(product p, string productName, decimal price, decimal cost, string barcode)
         {
             DateTime date = DateTime.Today;
             POSEntities db = new POSEntities();
-            var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
             var productID = "PID-" + gu + DateTime.Now.ToString("ssfff");
             var priceID = "PRI-" + gu + DateTime.Now.ToString("ssfff");
 
@@ -349,16 +353,18 @@ namespace POS.Controllers
             });
             var jsonVar = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.None,
                 new JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+            db.Dispose();
             return Content(jsonVar, "application/json");
         }
 
 
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdSaveProductPasalubong(product p, decimal price,decimal cost, string barcode)
         {
             DateTime date = DateTime.Today;
             POSEntities db = new POSEntities();
-            var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
             var productID = "PID-" + gu + DateTime.Now.ToString("ssfff");
             var priceID = "PRI-" + gu + DateTime.Now.ToString("ssfff");
 
@@ -398,6 +404,7 @@ namespace POS.Controllers
             });
             var jsonVar = JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.None,
                 new JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+            db.Dispose();
             return Content(jsonVar, "application/json");
         }
 
@@ -429,6 +436,7 @@ namespace POS.Controllers
             return Content(jsonVar, "application/json");
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult UploadPhoto(HttpPostedFileBase img)
         {
             
@@ -440,7 +448,7 @@ namespace POS.Controllers
                     imgbyte = reader.ReadBytes(img.ContentLength);
                 }
 
-                var prodID = Session["CDID"].ToString();
+                var prodID = Session["CDID"]?.ToString();
                 
                 var a = db.products.FirstOrDefault(b => b.productID == prodID);
 
@@ -455,6 +463,7 @@ namespace POS.Controllers
 
 
         }
+        [HttpPost, ValidateAntiForgeryToken]
         public string updateProductPrice(string priceID, decimal price)
         {
             var logDateTime = DateTime.Today;
@@ -472,6 +481,7 @@ namespace POS.Controllers
         }
 
 
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult UpdatePic(Class1 model)
         {
             POSEntities db2 = new POSEntities();
@@ -510,6 +520,7 @@ namespace POS.Controllers
 
             var jsonVar = JsonConvert.SerializeObject(productList1, Newtonsoft.Json.Formatting.None,
                    new JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
+            db2.Dispose();
             return Content(jsonVar, "application/json");
         }
 
@@ -529,6 +540,15 @@ namespace POS.Controllers
             var q = from temp in db.products where temp.productID == id select temp.picture;
             byte[] cover = q.SingleOrDefault();
             return cover;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

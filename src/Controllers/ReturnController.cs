@@ -57,6 +57,7 @@ namespace POS.Controllers
             return Content(JSONresult, "application/json");
         }
 
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public String RemoveOrder(string ledgerDetailsID, string productID, decimal qtyToAdd, string priceID)
         {
             ledgerDetail itemRemove = db.ledgerDetails.FirstOrDefault(d => d.ledgerDetailsID == ledgerDetailsID);
@@ -84,6 +85,7 @@ namespace POS.Controllers
             return "Deleted";
         }
 
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public string changeProduct(string ledgerDetailsID, string priceID, string productID, int qty, decimal minusKGinOverAllStocks)
         {
             ledgerDetail itemToEdit = db.ledgerDetails.FirstOrDefault(d => d.ledgerDetailsID == ledgerDetailsID);
@@ -127,8 +129,8 @@ namespace POS.Controllers
                                 spoilage = get.spoilage,
                                 categoryList = new { categoryID = cat.categoryID, catName = cat.catName },
                                 pricesH = (from pri in db.ProductPrices
-                                           where get.productID == pri.productID && pri.producePacks != null
-                                               || pri.producePacks <= 0 && pri.isActive == true
+                                           where get.productID == pri.productID && (pri.producePacks != null
+                                               || pri.producePacks <= 0 && pri.isActive == true)
                                            select new
                                            {
                                                price = pri.priceHistory.price,
@@ -150,6 +152,15 @@ namespace POS.Controllers
                           ReferenceLoopHandling = ReferenceLoopHandling.Ignore
                       });
             return Content(JSONresult, "application/json");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

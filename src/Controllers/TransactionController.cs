@@ -39,12 +39,13 @@ namespace POS.Controllers
             return null;
         }
 
+        [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult cmdSumbitTransaction(List<TransactionModel> trans, decimal CashAmount)
         {
             var ledger = new ledger();
             ActionResult actionresult;
             var todayDate = DateTime.Now;
-            var ldID = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
+            var ldID = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
             var ledgerID = "LID" + ldID + DateTime.Now.ToString("ssfff");
             try
             {
@@ -56,7 +57,7 @@ namespace POS.Controllers
                 foreach (var d in trans)
                 {
                     // INTERNAL ledgerDetail ledgerDetailsID
-                    var ledgerDetailsID = "LDID" + DateTime.Now.ToString("yyyy") + "-" + DateTime.Now.ToString("MM") + "-" + DateTime.Now.TimeOfDay + "-" + ldID + DateTime.Now.ToString("ssfff");
+                    var ledgerDetailsID = "LDID" + DateTime.Now.ToString("yyyy") + "-" + DateTime.Now.ToString("MM") + "-" + DateTime.Now.TimeOfDay + "-" + ldID + DateTime.Now.ToString("ssfff") + "-" + trans.IndexOf(d);
                     var LedgerDetails = new ledgerDetail
                     {
                         ledgerDetailsID = ledgerDetailsID,
@@ -121,6 +122,15 @@ namespace POS.Controllers
             }
  
             return actionresult;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

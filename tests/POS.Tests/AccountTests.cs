@@ -32,6 +32,14 @@ public class AccountTests
     }
 
     [Fact]
+    public async Task AccountStoredBeforeHashingSignsInTwice()
+    {
+        // tests/seed.sql stores the user seed with its password in plain text: the first sign-in hashes it, the next reads the hash.
+        foreach (var _ in new[] { 1, 2 })
+            Assert.Equal("/Transaction/Order", Site.Path(await new Site().Post("Administrator/SignIn", ("uname", "seed"), ("upass", "-"))));
+    }
+
+    [Fact]
     public async Task WrongPairIsRefused()
     {
         var site = new Site();

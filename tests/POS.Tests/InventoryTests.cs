@@ -61,20 +61,27 @@ public class InventoryTests
         var site = await Site.SignedIn();
         Assert.Contains("removeSpoilagePerPrice", await site.Text("Inventory/Details"));
         var p = await Shop.NewProduct(site);
-        await Shop.Deliver(site, p.ProductID, 30);
+        // 6 packs delivered ready-made (a row without producer): 1 kg a pack, in pcs.
+        await site.Text("Inventory/updateStocksOverAll", ("inventLogs[0].productID", p.ProductID), ("inventLogs[0].stocks", "30"),
+            ("inventLogs[0].priceID", p.PriceID), ("inventLogs[0].producePacks", "6"), ("inventLogs[0].logDate", Today));
 
         async Task<JsonElement> Price() =>
             Row(Shop.Find(await site.Json("Return/loadProducts"), p.Name).GetProperty("pricesH"), p.ProductID).Value;
 
-        // A new price has no spoilage count yet, so the first production sets the figures; the next adds to them.
+        // A new price has no spoilage count yet: each production adds to the figures all the same.
         foreach (var pp in new[] { "10", "4" })
             await site.Text("Inventory/updateStocks", ("priceID", p.PriceID), ("productID", p.ProductID), ("PP", pp), ("SP", "2"),
                 ("description", "packed"), ("productInKg", "0.25"), ("productUnit", "tray"));
 
         var price = await Price();
-        Assert.Equal((14m, 4m, 0.5m, "tray"), (price.GetProperty("producePacks").GetDecimal(), price.GetProperty("spoilageInPacks").GetDecimal(),
+        Assert.Equal((20m, 4m, 1.5m, "tray"), (price.GetProperty("producePacks").GetDecimal(), price.GetProperty("spoilageInPacks").GetDecimal(),
             price.GetProperty("producePacksInKG").GetDecimal(), price.GetProperty("unit").GetString()));
-        Assert.Equal((26m, 14m), await Shop.Levels(site, p));
+        Assert.Equal((26m, 20m), await Shop.Levels(site, p));
+
+        // A page of another site can make the browser send a GET, or a POST without the form's token: neither clears it.
+        await site.Get("Inventory/removeSpoilagePerPrice?priceID=" + p.PriceID);
+        await site.Post("Inventory/removeSpoilagePerPrice", Site.Form(("priceID", p.PriceID)));
+        Assert.Equal(4m, (await Price()).GetProperty("spoilageInPacks").GetDecimal());
 
         Assert.Equal("\"succes\"", await site.Text("Inventory/removeSpoilagePerPrice", ("priceID", p.PriceID)));
         Assert.Equal(0m, (await Price()).GetProperty("spoilageInPacks").GetDecimal());
@@ -152,5 +159,6 @@ public class InventoryTests
     {
         Assert.True(await Site.OnLogin(new Site().Get("Inventory/AddStocks")));
         Assert.True(await Site.OnLogin(new Site().Get("Inventory/Details")));
+        Assert.True(await Site.OnLogin(new Site().Post("Inventory/removeSpoilagePerPrice", ("priceID", "none"))));
     }
 }

@@ -1,4 +1,6 @@
+using System.Net;
 using System.Net.Http.Headers;
+using System.Text.Json;
 
 namespace POS.Tests;
 
@@ -14,8 +16,8 @@ public class ProductTests
         return form;
     }
 
-    public static Task<HttpResponseMessage> UpdatePic(Site site, string productID, byte[] bytes) =>
-        site.Post("Product/UpdatePic", Picture("picture", bytes, ("productID", productID)));
+    public static async Task<HttpResponseMessage> UpdatePic(Site site, string productID, byte[] bytes) =>
+        await site.Post("Product/UpdatePic", Picture("picture", bytes, ("productID", productID), ("__RequestVerificationToken", await site.Token())));
 
     [Fact]
     public async Task SavedProductIsListedAndFoundOnceStocked()
@@ -48,7 +50,7 @@ public class ProductTests
         var site = await Site.SignedIn();
         var p = await Shop.NewProduct(site, categoryID: 1);
         var bytes = new byte[] { 0xFF, 0xD8, 0xFF, 1, 2, 3, 4 };
-        var form = Picture("img", bytes);
+        var form = Picture("img", bytes, ("__RequestVerificationToken", await site.Token()));
         var upload = new HttpRequestMessage(HttpMethod.Post, "Product/UploadPhoto") { Content = form };
         upload.Headers.Referrer = new Uri(Site.Url + "/Product/Add");
         Assert.True((await site.Send(upload)).IsSuccessStatusCode);
@@ -123,6 +125,24 @@ public class ProductTests
         Assert.Equal(prodID, page.GetProperty("prodID").GetInt32());
         Assert.True(page.GetProperty("max").GetInt32() >= 1);
         Assert.Empty((await site.Json($"Producer/loadPr?q={q}&p=5&i={prodID}")).EnumerateArray());
+
+        // tests/seed.sql stores producer 900002 before 900001: a page of one holds the lower ID.
+        Assert.Equal(900001, (await site.Json("Producer/loadPr?q=Paged seed&p=1&i=0"))[0].GetProperty("prodID").GetInt32());
+        Assert.Equal(900001, (await site.Json("Producer/loadProducer23", ("q", "Paged seed"), ("p", "1"), ("i", "0")))[0].GetProperty("prodID").GetInt32());
+
+        // A page of another site can make the browser send a GET, or a POST without the form's token: neither saves.
+        var forged = Site.Unique("Forged ");
+        Assert.Equal(HttpStatusCode.NotFound, (await site.Get("Producer/cmdSaveProducers?producerName=" + forged)).StatusCode);
+        Assert.False((await site.Post("Producer/cmdSaveProducers", Site.Form(("producerName", forged)))).IsSuccessStatusCode);
+        Assert.DoesNotContain(forged, await site.Text("Producer/loadProducers"));
+    }
+
+    [Fact]
+    public async Task MonthsSpoilageLeavesOutEarlierYears()
+    {
+        // tests/seed.sql holds 5 kg of spoilage of this month a year ago.
+        var site = await Site.SignedIn();
+        Assert.Equal(JsonValueKind.Null, Shop.Find(await site.Json("Product/loadProducts"), "Seeded spoilage a year ago").GetProperty("totalSpoil").ValueKind);
     }
 
     [Fact]

@@ -72,6 +72,11 @@ public class SalesTests
         Assert.Equal((32m, 12m), await Shop.Levels(site, other));
         Assert.Empty((await site.Json("Return/loadLedger?searchD=" + ledgerID))[0].GetProperty("details").EnumerateArray());
         Assert.Contains(other.ProductID, await site.Text("Return/loadProducts"));
+
+        // A product lists its own prices only, not another product's unstocked one.
+        await Shop.NewProduct(site);
+        Assert.Equal(new[] { p.PriceID }, Shop.Find(await site.Json("Return/loadProducts"), p.Name).GetProperty("pricesH").EnumerateArray()
+            .Select(x => x.GetProperty("priceID").GetString()));
     }
 
     [Fact]

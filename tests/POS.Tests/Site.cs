@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 // The reports sum a whole day or month of the shared database: tests run one at a time, so a
 // report read before and after a test's own sale differs by that sale alone.
@@ -14,6 +15,7 @@ public class Site
 {
     public static readonly string Url = Environment.GetEnvironmentVariable("POS_URL") ?? "http://127.0.0.1:58080";
     private readonly HttpClient client;
+    private string token;
     public string Uid { get; private set; }
 
     public Site()
@@ -40,10 +42,19 @@ public class Site
 
     public Task<HttpResponseMessage> Get(string path) => client.GetAsync(path);
 
-    public Task<HttpResponseMessage> Post(string path, params (string Name, string Value)[] fields) =>
-        client.PostAsync(path, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value))));
+    /// <summary>The anti-forgery token that the site's forms carry (its cookie is kept), read once from the Register page.</summary>
+    public async Task<string> Token() => token ??= Regex.Match(await client.GetStringAsync("Administrator/Register"),
+        "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
+    /// <summary>Posts the fields as the site's forms do, with their token.</summary>
+    public async Task<HttpResponseMessage> Post(string path, params (string Name, string Value)[] fields) =>
+        await client.PostAsync(path, Form(fields.Prepend(("__RequestVerificationToken", await Token())).ToArray()));
+
+    /// <summary>Posts the content as it is, as a page of another site can make the browser do.</summary>
     public Task<HttpResponseMessage> Post(string path, HttpContent content) => client.PostAsync(path, content);
+
+    public static FormUrlEncodedContent Form(params (string Name, string Value)[] fields) =>
+        new(fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value)));
 
     public Task<HttpResponseMessage> Send(HttpRequestMessage request) => client.SendAsync(request);
 
