@@ -86,7 +86,7 @@ namespace POS.Controllers
                                       where
                                           ledD2.priceID == prodP2.priceID &&
                                           DbFunctions.TruncateTime(ledD2.ledger.logDate) == dt &&
-                                          prodP2.product.categoryID != 1
+                                          ledD2.transactionStatusID != 1004 && ledD2.transactionStatusID != 1005 && prodP2.product.categoryID == 1
                                       select ledD2.qty * prodP2.producePacksInKG).Sum()
                     }).Take(1)
                 });
@@ -105,8 +105,8 @@ namespace POS.Controllers
         {
             // grandTotal sums pricePerKG * qty over category 1 details, leaving out statuses 1004
             // and 1005. For example, 3 at 50 plus 2 at 20 gives 190. sumOfKilos sums qty *
-            // producePacksInKG for prices whose product is not category 1, with no status filter;
-            // 4 packs of 0.5 give 2. Both totals cover the entire day, not a single ledger.
+            // producePacksInKG over the same details that have a price; 4 packs of 0.5 give 2.
+            // Both totals cover the entire day, not a single ledger.
             var data = db.ledgers
                 .Where(d => DbFunctions.TruncateTime(d.logDate) == DbFunctions.TruncateTime(searchD))
                 .GroupBy(d => DbFunctions.TruncateTime(d.logDate))
@@ -148,13 +148,22 @@ namespace POS.Controllers
                                       where
                                           ledD2.priceID == prodP2.priceID &&
                                           DbFunctions.TruncateTime(ledD2.ledger.logDate) == DbFunctions.TruncateTime(searchD) &&
-                                          prodP2.product.categoryID != 1
+                                          ledD2.transactionStatusID != 1004 && ledD2.transactionStatusID != 1005 && prodP2.product.categoryID == 1
                                       select ledD2.qty * prodP2.producePacksInKG).Sum()
                     }).Take(1)
                 });
             var json = JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None,
                 new JsonSerializerSettings() { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
             return Content(json, "application/json");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace POS.Controllers
         /// </summary>
         public ActionResult loadProducts()
         {
-            // Read once so every month filter in the query compares against the same month.
+            // Read once so every month filter in the query compares against the same month and year.
             DateTime dt = DateTime.Now;
 
             // The query is deferred and only runs against the database when the serializer
@@ -46,9 +46,9 @@ namespace POS.Controllers
                 get.spoilage,
                 get.commodityId,
                 get.producer.producerName,
-                amount = get.inventroyLogs.Where(x => x.producerID == get.productID).Select(a => a.amount),
+                amount = get.inventroyLogs.Where(x => x.productID == get.productID).Select(a => a.amount),
                 totalSpoil = db.ledgerDetails.Where(x => x.productID == get.productID
-                     && x.ledger.logDate.Value.Month == dt.Month).Select(i => i.spoilageKG).Sum(),
+                     && x.ledger.logDate.Value.Month == dt.Month && x.ledger.logDate.Value.Year == dt.Year).Select(i => i.spoilageKG).Sum(),
                 categoryList = new
                 {
                     cat.categoryID,
@@ -67,7 +67,7 @@ namespace POS.Controllers
                     pri.producePacksInKG,
                     spoilageInPacks = pri.product.ledgerDetails.Where(v=>v.priceID==pri.priceID 
                      && v.transactionStatusID == 1004
-                     && v.ledger.logDate.Value.Month == dt.Month
+                     && v.ledger.logDate.Value.Month == dt.Month && v.ledger.logDate.Value.Year == dt.Year
                      && v.product.categoryID != 1).Select(x=>x.spoilageKG).Sum(),
                     pri.priceHistory.barcodeID,
                     pri.priceHistory.cost,
@@ -85,6 +85,15 @@ namespace POS.Controllers
             // The text is already JSON, so it is returned as content to avoid encoding it a second
             // time.
             return Content(product, "application/json");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -141,7 +141,7 @@ namespace POS.Controllers
                     h.get.spoilage,
                     h.get.commodityId,
                     h.get.producer.producerName,
-                    amount = h.get.inventroyLogs.Where(x => x.producerID == h.get.productID).Select(a => a.amount),
+                    amount = h.get.inventroyLogs.Where(x => x.productID == h.get.productID).Select(a => a.amount),
                     totalSpoil = db.ledgerDetails.Where(x => x.productID == h.get.productID && x.ledger.logDate.Value.Month == dt.Month && x.ledger.logDate.Value.Year == dt.Year)
 .Select(i => i.spoilageKG).Sum(),
                     categoryList = new

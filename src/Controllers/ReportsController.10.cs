@@ -51,7 +51,7 @@ namespace POS.Controllers
                                 qty = ledD.Select(d => d.qty).Sum(),
                             }),
                     sumOfKilos = db.ledgerDetails.SelectMany(ledD2 => db.ProductPrices, (ledD2, prodP2) => new { ledD2, prodP2 })
-                            .Where(t => t.ledD2.priceID == t.prodP2.priceID && TruncateTime(t.ledD2.ledger.logDate) == returnDT && t.prodP2.product.categoryID != 1)
+                            .Where(t => t.ledD2.priceID == t.prodP2.priceID && TruncateTime(t.ledD2.ledger.logDate) == returnDT && t.prodP2.product.categoryID != 1 && t.ledD2.transactionStatusID != 1004)
                             .Select(t => t.ledD2.qty * t.prodP2.producePacksInKG).Sum()
                 }).Take(1)
             });

@@ -82,7 +82,7 @@ namespace POS.Controllers
                                                  from prodP2 in db.ProductPrices
                                                  where ledD2.priceID == prodP2.priceID
                                                  && ledD2.ledger.logDate.Value.Month == month
-                                                 && prodP2.product.categoryID != 1
+                                                 && prodP2.product.categoryID != 1 && ledD2.transactionStatusID != 1004
                                                  select ledD2.qty * prodP2.producePacksInKG).Sum()
                                }
                      ).Take(1)

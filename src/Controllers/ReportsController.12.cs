@@ -54,7 +54,8 @@ namespace POS.Controllers
                             }),
                         sumOfKilos = db.ledgerDetails
                             .SelectMany(ledD2 => db.ProductPrices, (ledD2, prodP2) => new { ledD2, prodP2 })
-                            .Where(x => x.ledD2.priceID == x.prodP2.priceID && DbFunctions.TruncateTime(x.ledD2.ledger.logDate) == date && x.prodP2.product.categoryID != 1)
+                            .Where(x => x.ledD2.priceID == x.prodP2.priceID && DbFunctions.TruncateTime(x.ledD2.ledger.logDate) == date && x.prodP2.product.categoryID != 1
+                                && x.ledD2.transactionStatusID != 1004 && x.ledD2.transactionStatusID != 1005)
                             .Select(x => x.ledD2.qty * x.prodP2.producePacksInKG)
                             .Sum()
                     }).Take(1)

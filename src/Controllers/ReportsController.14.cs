@@ -47,7 +47,7 @@ namespace POS.Controllers
                         unit = ledD.Select(q => q.product.ProductPrices.Where(k => k.priceID == ledD.Key.priceID).Select(x => x.unit)),
                         qty = ledD.Select(d => d.qty).Sum()
                     }),
-                    sumOfKilos = db.ledgerDetails.SelectMany(ledD2 => db.ProductPrices, (ledD2, prodP2) => new { ledD2, prodP2 }).Where(h => h.ledD2.priceID == h.prodP2.priceID && DbFunctions.TruncateTime(h.ledD2.ledger.logDate) == dt && h.prodP2.product.categoryID != 1).Select(h => h.ledD2.qty * h.prodP2.producePacksInKG).Sum()
+                    sumOfKilos = db.ledgerDetails.SelectMany(ledD2 => db.ProductPrices, (ledD2, prodP2) => new { ledD2, prodP2 }).Where(h => h.ledD2.priceID == h.prodP2.priceID && DbFunctions.TruncateTime(h.ledD2.ledger.logDate) == dt && h.prodP2.product.categoryID != 1 && h.ledD2.transactionStatusID != 1002 && h.ledD2.transactionStatusID != 1003 && h.ledD2.transactionStatusID != 1004).Select(h => h.ledD2.qty * h.prodP2.producePacksInKG).Sum()
                 }).Take(1)
             });
 

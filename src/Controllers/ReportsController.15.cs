@@ -60,6 +60,7 @@ namespace POS.Controllers
                     sumOfKilos = (from ledD2 in db.ledgerDetails
                                   from prodP2 in db.ProductPrices
                                   where ledD2.priceID == prodP2.priceID && System.Data.Entity.DbFunctions.TruncateTime(ledD2.ledger.logDate) == System.Data.Entity.DbFunctions.TruncateTime(searchD) && prodP2.product.categoryID != 1
+                                        && ledD2.transactionStatusID != 1002 && ledD2.transactionStatusID != 1003 && ledD2.transactionStatusID != 1004
                                   select ledD2.qty * prodP2.producePacksInKG).Sum()
                 }).Take(1)
             });

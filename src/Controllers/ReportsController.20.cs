@@ -67,6 +67,7 @@ namespace POS.Controllers
                     sumOfKilos = (from ledD2 in db.ledgerDetails
                                   from prodP2 in db.ProductPrices
                                   where ledD2.priceID == prodP2.priceID && DbFunctions.TruncateTime(ledD2.ledger.logDate) >= startDate.Date && DbFunctions.TruncateTime(ledD2.ledger.logDate) <= endDate.Date && prodP2.product.categoryID != 1
+                                        && ledD2.transactionStatusID != 1002 && ledD2.transactionStatusID != 1003 && ledD2.transactionStatusID != 1004
                                   select ledD2.qty * prodP2.producePacksInKG).Sum()
                 }).Take(1)
             });

@@ -10,5 +10,14 @@ namespace POS.Controllers
         /// Each controller instance creates its own data context for its requests.
         /// </summary>
         private POSEntities db = new POSEntities();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

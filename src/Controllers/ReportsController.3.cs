@@ -68,6 +68,7 @@ namespace POS.Controllers
                                                                   where ledD2.priceID == prodP2.priceID
                                                                   && DbFunctions.TruncateTime(ledD2.ledger.logDate) == DbFunctions.TruncateTime(searchD)
                                                                   && prodP2.product.categoryID != 1
+                                                                  && ledD2.transactionStatusID != 1004 && ledD2.transactionStatusID != 1005
 
                                                                   select ledD2.qty * prodP2.producePacksInKG
                                                                  ).Sum()

@@ -21,7 +21,7 @@ namespace POS.Controllers
         public ActionResult loadInventoryLogsPasalubong(DateTime startDate, DateTime endDate)
         {
             // Towns and villages are taken from all dates, so a pair with no entries between
-            // startDate and endDate still appears, with an empty listArr.
+            // startDate and endDate still appears, with an empty listArr and no grandTotal.
             var loadInven = (from inv in db.inventroyLogs
                              where inv.priceID == null &&
                              inv.product.categoryID == 1 && //PasalubongID
@@ -71,7 +71,9 @@ namespace POS.Controllers
                                                 perBeneficiary = p.Select(h => h.amount * h.deposit).Sum()
                                             }),
 
-                                 grandTotal = f.Select(n => n.amount * n.deposit).Sum()
+                                 grandTotal = f.Where(n => DbFunctions.TruncateTime(n.logDate) >= DbFunctions.TruncateTime(startDate) &&
+                                                 DbFunctions.TruncateTime(n.logDate) <= DbFunctions.TruncateTime(endDate))
+                                             .Select(n => n.amount * n.deposit).Sum()
                              });
 
             // The query runs only when serialized here, as one database call;

@@ -16,14 +16,13 @@ namespace POS.Controllers
         /// </summary>
         public ActionResult inventoryEndCall()
         {
-            // Only the month of this local server date is used; the day and year are not.
+            // The month and year of this local server date are used; the day is not.
             var dt = DateTime.Now.Date;
 
-            // Filters on month number only, not year, so ledgers from the same month of every year
-            // are included in all the month-based totals below.
+            // The month-based totals below cover this month of this year only.
             var displayLed =
                 from d in db.ledgers
-                where d.logDate.Value.Month == dt.Month
+                where d.logDate.Value.Month == dt.Month && d.logDate.Value.Year == dt.Year
                 group d by d.logDate.Value.Month into a
                 select new
                 {
@@ -32,7 +31,7 @@ namespace POS.Controllers
                     grandTotal = (from ledD in db.ledgerDetails
                                   join ledgerTrans in db.ledgers
                                   on ledD.ledgerID equals ledgerTrans.ledgerID
-                                  where ledgerTrans.logDate.Value.Month == dt.Month && ledD.product.categoryID != 1
+                                  where ledgerTrans.logDate.Value.Month == dt.Month && ledgerTrans.logDate.Value.Year == dt.Year && ledD.product.categoryID != 1
                                   select ledD.pricePerKG * ledD.qty).Sum(),
                     Month = a.Key,
                     displayLed = (from g in a
@@ -44,7 +43,7 @@ namespace POS.Controllers
                                       summariesReport = from ledD in db.ledgerDetails
                                                         from prodP in db.ProductPrices
                                                         where prodP.product.categoryID != 1 && ledD.priceID == prodP.priceID
-                                                              && ledD.ledger.logDate.Value.Month == dt.Month
+                                                              && ledD.ledger.logDate.Value.Month == dt.Month && ledD.ledger.logDate.Value.Year == dt.Year
                                                         group ledD by new
                                                         {
                                                             // The key includes the product's current stocks and
@@ -84,13 +83,13 @@ namespace POS.Controllers
                                                                    select d.qty).Sum(),
                                                             sumOfKilos = grp
                                                                 .Where(p => p.product.categoryID != 1
-                                                                            && p.ledger.logDate.Value.Month == dt.Month)
+                                                                            && p.ledger.logDate.Value.Month == dt.Month && p.ledger.logDate.Value.Year == dt.Year)
                                                                 .Sum(d => d.qty * grp.Key.producePacksInKG)
                                                         },
                                       sumOfKilos = (from ledD2 in db.ledgerDetails
                                                     from prodP2 in db.ProductPrices
                                                     where ledD2.priceID == prodP2.priceID
-                                                          && ledD2.ledger.logDate.Value.Month == dt.Month
+                                                          && ledD2.ledger.logDate.Value.Month == dt.Month && ledD2.ledger.logDate.Value.Year == dt.Year
                                                           && prodP2.product.categoryID != 1
                                                     select ledD2.qty * prodP2.producePacksInKG).Sum()
                                   }).Take(1)

@@ -34,10 +34,7 @@ namespace POS.Controllers
 			return View();
 		}
 
-		/// <summary>
-		/// Unlike the other report pages here, the sales chart has no SessionTimeout attribute, so
-		/// it is served without a live user session.
-		/// </summary>
+		[SessionTimeout]
 		public ActionResult ChartsSelling()
 		{
 			return View();

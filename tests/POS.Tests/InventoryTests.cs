@@ -29,8 +29,12 @@ public class InventoryTests
 
         Assert.Equal((40m, 0m), await Shop.Levels(site, veg));
         Assert.Equal((6m, 6m), await Shop.Levels(site, gift));
-        var giftPrice = Shop.Find(await site.Json("Product/loadProducts"), gift.Name).GetProperty("pricesH")[0];
+        var products = await site.Json("Product/loadProducts");
+        var giftPrice = Shop.Find(products, gift.Name).GetProperty("pricesH")[0];
         Assert.Equal(("pcs", 1m), (giftPrice.GetProperty("unit").GetString(), giftPrice.GetProperty("producePacksInKG").GetDecimal()));
+        // Each product lists the amounts of its deliveries.
+        Assert.Equal(12m, Shop.Find(products, veg.Name).GetProperty("amount")[0].GetDecimal());
+        Assert.Equal(100m, Shop.Find(await site.Json("Generate/loadProducts"), gift.Name).GetProperty("amount")[0].GetDecimal());
 
         var range = $"startDate={Today}&endDate={Today}";
         var place = (await site.Json("Reports/loadInventoryLogs?" + range)).EnumerateArray()

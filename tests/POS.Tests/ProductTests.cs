@@ -142,7 +142,8 @@ public class ProductTests
     {
         // tests/seed.sql holds 5 kg of spoilage of this month a year ago.
         var site = await Site.SignedIn();
-        Assert.Equal(JsonValueKind.Null, Shop.Find(await site.Json("Product/loadProducts"), "Seeded spoilage a year ago").GetProperty("totalSpoil").ValueKind);
+        foreach (var feed in new[] { "Product/loadProducts", "Generate/loadProducts" })
+            Assert.Equal(JsonValueKind.Null, Shop.Find(await site.Json(feed), "Seeded spoilage a year ago").GetProperty("totalSpoil").ValueKind);
     }
 
     [Fact]

@@ -66,7 +66,9 @@ public class ReportsTests
         var site = await Site.SignedIn();
         await SalesTests.Sell(site, await StockedProduct(site));
         Assert.Equal((240m, 1m), await Figures(site, "Reports/specificDate?searchD=2025-02-03"));
-        Assert.Equal(1m, (await Figures(site, "Reports/chartTableSellPerCom?startDate=2025-02-01&endDate=2025-02-05")).Kilos);
+        // The resika reports leave that sale out of their kilos as out of their totals.
+        Assert.Equal((0m, 0m), await Figures(site, "Reports/specificDateBulkSales?searchD=2025-02-03"));
+        Assert.Equal((0m, 0m), await Figures(site, "Reports/chartTableSellPerCom?startDate=2025-02-01&endDate=2025-02-05"));
         Assert.Equal("[]", await site.Text("Reports/specificDate?searchD=1999-01-01"));
         Assert.Equal("[]", await site.Text("Reports/chartTableSellPerCom?startDate=1999-01-01&endDate=1999-01-31"));
     }
@@ -79,8 +81,10 @@ public class ReportsTests
         var veg = await StockedProduct(site);
         await SalesTests.Sell(site, veg);
 
-        var row = (await site.Json("Reports/inventoryEndCall"))[0].GetProperty("displayLed")[0].GetProperty("summariesReport")
-            .EnumerateArray().Single(r => r.GetProperty("productID").GetString() == veg.ProductID);
+        var rows = (await site.Json("Reports/inventoryEndCall"))[0].GetProperty("displayLed")[0].GetProperty("summariesReport").EnumerateArray();
+        var row = rows.Single(r => r.GetProperty("productID").GetString() == veg.ProductID);
+        // tests/seed.sql holds a sale of PID-SEED in this month a year ago.
+        Assert.DoesNotContain(rows, r => r.GetProperty("productID").GetString() == "PID-SEED");
         Assert.Equal((2m, 1m, 220m), (row.GetProperty("qty").GetDecimal(), row.GetProperty("sumOfKilos").GetDecimal(),
             row.GetProperty("grandTotalSalesPerProd").GetDecimal()));
 
@@ -105,6 +109,7 @@ public class ReportsTests
         await Shop.Deliver(site, veg.ProductID, 10, day, town, "Farmer One", "F-1", amount: 3);
         await Shop.Deliver(site, veg.ProductID, 20, day, town, "Farmer Two", "F-2", amount: 2);
         await Shop.Deliver(site, gift.ProductID, 5, day, town, "Maker", "", amount: 8);
+        await Shop.Deliver(site, gift.ProductID, 1, "2024-05-11", town, "Maker", "", amount: 8);   // the next day
 
         var place = (await site.Json($"Reports/loadInventoryLogs?startDate={day}&endDate={day}")).EnumerateArray()
             .Single(g => g.GetProperty("municipalityName").GetString() == town);
@@ -183,13 +188,14 @@ public class ReportsTests
         Assert.Equal(440m, after["BRIRIRAReport/exampleCode"].Total - before["BRIRIRAReport/exampleCode"].Total);
         Assert.Equal(440m, after[urls[1]].Total - before[urls[1]].Total);
         Assert.Equal(220m, after["Reports/exampleCode"].Total - before["Reports/exampleCode"].Total);
+        Assert.Equal(2m, after["BRIRIRAReport/exampleCode"].Kilos - before["BRIRIRAReport/exampleCode"].Kilos);   // 2 packs of 0.5 kg a sale
         Assert.Equal("[]", await site.Text("BRIRIRAReport/specificDate?searchD=1999-01-01"));
     }
 
     [Fact]
     public async Task GuardedReportPagesWithoutSessionLandOnLogin()
     {
-        foreach (var page in new[] { "Transaction", "BulkSales", "Inventory", "InventoryEnd", "ChartsBuying" })
+        foreach (var page in new[] { "Transaction", "BulkSales", "Inventory", "InventoryEnd", "ChartsBuying", "ChartsSelling" })
             Assert.True(await Site.OnLogin(new Site().Get("Reports/" + page)));
     }
 }
