@@ -482,7 +482,7 @@ namespace POS.Controllers
 
 
         [HttpPost, ValidateAntiForgeryToken]
-        public ActionResult UpdatePic(Class1 model)
+        public ActionResult UpdatePic(ProductPictureModel model)
         {
             POSEntities db2 = new POSEntities();
             var file = model.picture;

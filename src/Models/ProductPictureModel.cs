@@ -9,7 +9,7 @@ namespace POS.Models
     /// <summary>
     /// Pairs a product ID with an uploaded file so one post can carry both.
     /// </summary>
-    public class Class1
+    public class ProductPictureModel
     {
         public string productID { get; set; }
         public HttpPostedFileBase picture { get; set; }
