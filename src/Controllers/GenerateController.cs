@@ -5,8 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json;
-using System.Data.Entity.Infrastructure;
-using System.Resources;
 
 namespace POS.Controllers
 {

@@ -1,5 +1,4 @@
 using POS.Models;
-using System.Net.Http;
 using System.Web.Mvc;
 
 namespace POS.Controllers

@@ -5,7 +5,6 @@ using System.Data.Entity;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Web.Mvc;
-using System.Linq.Expressions;
 
 namespace POS.Controllers
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using POS.Models;
-using System.Data.Entity.Core.Objects;
 using Newtonsoft.Json;
 
 namespace POS.Controllers

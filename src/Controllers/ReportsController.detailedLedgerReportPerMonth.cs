@@ -4,8 +4,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Web.Mvc;
-using System.Web.Security;
-using System.Web.UI.WebControls;
 using static System.Data.Entity.DbFunctions;
 
 namespace POS.Controllers

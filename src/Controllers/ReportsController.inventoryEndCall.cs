@@ -1,4 +1,3 @@
-using Microsoft.AspNet.Identity;
 using POS.Models;
 using System;
 using System.Linq;

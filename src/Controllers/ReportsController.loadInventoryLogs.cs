@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.Mvc;
 using POS.Models;
 using System.Data.Entity;
-using System.Net.Http;
 using Newtonsoft.Json;
 
 namespace POS.Controllers

@@ -9,7 +9,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Data = System.Data.Entity;
 
 namespace POS.Controllers
 {

@@ -1,10 +1,8 @@
 using POS.Models;
 using System;
-using System.IO.Compression;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
 
 namespace POS.Controllers

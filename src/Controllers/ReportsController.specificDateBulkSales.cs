@@ -5,11 +5,7 @@ using System.Web.Mvc;
 using POS.Models;
 using System.Data;
 using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
-using System.Web.UI;
 using Newtonsoft.Json;
-using System.Data.SqlClient;
-using Microsoft.AspNet.Identity;
 
 namespace POS.Controllers
 {
