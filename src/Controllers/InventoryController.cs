@@ -322,7 +322,6 @@ namespace POS.Controllers
         {
 
                 ledger leg = new ledger();
-                DateTime t = DateTime.Now;
                 var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
                 var ledgerID = "RES" + subIDmain + DateTime.Now.ToString("ssfff");
                 leg.ledgerID = ledgerID;
@@ -365,7 +364,6 @@ namespace POS.Controllers
                 {
 
                     ledger leg = new ledger();
-                    DateTime t = DateTime.Now;
                     var subIDmain = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
                     var ledgerID = "RES" + subIDmain + DateTime.Now.ToString("ssfff");
                     leg.ledgerID = ledgerID;

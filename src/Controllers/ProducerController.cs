@@ -46,19 +46,6 @@ namespace POS.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdSaveProducers(producer producer)
         {
-            string date = DateTime.Now.ToString();
-            var token = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 2).ToUpper();
-            var refno = "PROD-" + token + DateTime.Now.ToString("ssfff");
-            producer.producerName = producer.producerName;
-            producer.address = producer.address;
-            producer.contactNo = producer.contactNo;
-            producer.emailAddress = producer.emailAddress;
-            producer.employmentSize = producer.employmentSize;
-            producer.legalStatus = producer.legalStatus;
-            producer.natureOfBusiness = producer.natureOfBusiness;
-            producer.owner = producer.owner;
-
-
             db.producers.Add(producer);
             db.SaveChanges();
 

@@ -316,11 +316,8 @@ namespace POS.Controllers
 
             p.productName = productName;
             p.productID = productID;
-            p.unit = p.unit;
-            p.categoryID = p.categoryID;
             p.stocks = 0;
             p.isActive = true;
-            p.prodID = p.prodID;
 
 
             ProductPrice pp = new ProductPrice();
@@ -329,7 +326,6 @@ namespace POS.Controllers
             pp.isActive = true;
             pp.producePacks = 0;
             pp.producePacksInKG = 0;
-            p.prodID = p.prodID;
 
             priceHistory c = new priceHistory();
             c.logDate = date;
@@ -368,13 +364,9 @@ namespace POS.Controllers
             var productID = "PID-" + gu + DateTime.Now.ToString("ssfff");
             var priceID = "PRI-" + gu + DateTime.Now.ToString("ssfff");
 
-            p.productName = p.productName;
             p.productID = productID;
-            p.categoryID = p.categoryID;
-            p.unit = p.unit;
             p.isActive = true;
             p.stocks = 0;
-            p.prodID = p.prodID;
 
             ProductPrice pp = new ProductPrice();
             pp.productID = productID;

@@ -16,7 +16,6 @@ namespace POS.Controllers
             // The date part alone is compared against TruncateTime(logDate), so every entry logged
             // today matches whatever its time.
             var dt = DateTime.Now.Date;
-            dt.AddDays(1);
 
             // Only today's ledgers match, so there is at most one group. With no ledgers today,
             // the JSON is an empty array. The grand total skips detail rows with status 1002, 1003

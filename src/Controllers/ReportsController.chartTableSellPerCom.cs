@@ -17,8 +17,6 @@ namespace POS.Controllers
         /// </summary>
         public ActionResult chartTableSellPerCom( DateTime startDate, DateTime endDate)
         {
-            DateTime dt = DateTime.Now.Date;  
-            DateTime dt2 = DateTime.Now.Date.AddDays(1);
             // Every row that passes the filter gives the key true, so this makes at most one
             // group. The grouping only turns the whole range into one element.
             var summariesReport = db.ledgers

@@ -12,8 +12,6 @@ namespace POS.Controllers
     {
         public ActionResult loadInventoryLogs(DateTime startDate, DateTime endDate)
         {
-            DateTime today = DateTime.Now;
-            DateTime date = today.Date;
             // The query is deferred and runs against the database only when the serializer
             // enumerates it below.
             var distinct = from inv in db.inventroyLogs

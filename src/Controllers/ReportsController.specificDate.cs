@@ -17,11 +17,6 @@ namespace POS.Controllers
         /// </summary>
         public ActionResult specificDate(DateTime searchD)
         {
-
-
-            DateTime dt = DateTime.Now.Date;
-            dt.AddDays(1);
-           
             // All matching ledgers share one day, so this yields at most one group. A day with no
             // ledgers yields an empty JSON array.
             var tranSummary = from d in db.ledgers

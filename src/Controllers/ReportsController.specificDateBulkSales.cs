@@ -17,8 +17,6 @@ namespace POS.Controllers
         /// </summary>
         public ActionResult specificDateBulkSales(DateTime searchD)
         {
-            DateTime dt = DateTime.Now.Date;
-            dt.AddDays(1);
             // Every ledger is filtered to the same day before grouping, so the list holds at most
             // one group, or none when the day has no ledgers. The total leaves out statuses 1002,
             // 1003 and 1004 but keeps every category.
