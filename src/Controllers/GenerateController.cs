@@ -74,7 +74,7 @@ namespace POS.Controllers
             }) ;
             // Ignoring reference loops keeps serialization from failing if an object refers back
             // to one already being written.
-            var product = JsonConvert.SerializeObject(allProduct, Formatting.None,
+            var json = JsonConvert.SerializeObject(allProduct, Formatting.None,
                     new JsonSerializerSettings()
                     {
                         ReferenceLoopHandling = ReferenceLoopHandling.Ignore
@@ -82,7 +82,7 @@ namespace POS.Controllers
                 );
             // The text is already JSON, so it is returned as content to avoid encoding it a second
             // time.
-            return Content(product, "application/json");
+            return Content(json, "application/json");
         }
 
         protected override void Dispose(bool disposing)

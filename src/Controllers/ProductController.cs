@@ -26,16 +26,16 @@ namespace POS.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdChangeProductStatus(string productID,bool status)
         {
-            product cat = db.products.FirstOrDefault(x => x.productID == productID);
-            if (cat != null)
+            product prod = db.products.FirstOrDefault(x => x.productID == productID);
+            if (prod != null)
             {
                 if (status == true)
                 {
-                    cat.isActive = false;
+                    prod.isActive = false;
                 }
                 else
                 {
-                    cat.isActive = true;
+                    prod.isActive = true;
                 }
                 db.SaveChanges();
             }
@@ -46,16 +46,16 @@ namespace POS.Controllers
         [HttpPost, ValidateAntiForgeryToken]
         public ActionResult cmdUpdatePriceStatus(string priceID, bool status)
         {
-            ProductPrice cat = db.ProductPrices.FirstOrDefault(x => x.priceID == priceID);
-            if (cat != null)
+            ProductPrice productPrice = db.ProductPrices.FirstOrDefault(x => x.priceID == priceID);
+            if (productPrice != null)
             {
                 if (status == true)
                 {
-                    cat.isActive = false;
+                    productPrice.isActive = false;
                 }
                 else
                 {
-                    cat.isActive = true;
+                    productPrice.isActive = true;
                 }
                 db.SaveChanges();
             }
@@ -70,8 +70,8 @@ namespace POS.Controllers
             var logDateTime = DateTime.Now;
             var gu = Guid.NewGuid().ToString().Replace("-", string.Empty).Replace("+", string.Empty).Substring(0, 8).ToUpper();
             var priceID = "PRI-" + gu + DateTime.Now.ToString("ssfff");
-            product pz = db.products.FirstOrDefault(d => d.productID == prod_ID);
-            if(pz.unit!= null && pz.categoryID!= 2)
+            product prod = db.products.FirstOrDefault(d => d.productID == prod_ID);
+            if(prod.unit!= null && prod.categoryID!= 2)
             {
                 using (var context = new POSEntities())
                 {
@@ -80,7 +80,7 @@ namespace POS.Controllers
                     pp.productID = prod_ID;
                     pp.priceID = priceID;
                     pp.isActive = true;
-                    pp.unit = pz.unit;
+                    pp.unit = prod.unit;
 
 
                     priceHistory c = new priceHistory();
@@ -194,7 +194,7 @@ namespace POS.Controllers
 
         public ActionResult BarcodeloadProducts(string bCode)
         {
-            var rex = db.priceHistories.Join(db.ProductPrices,
+            var prices = db.priceHistories.Join(db.ProductPrices,
                prods => prods.priceID,
                p => p.priceID,
                (prods, p) => new { prods, p })
@@ -213,13 +213,13 @@ namespace POS.Controllers
                    category = r.prods.ProductPrices.Select(d => d.product.category.catName),
                });
 
-            var jsonVar = JsonConvert.SerializeObject(rex, Newtonsoft.Json.Formatting.None,
+            var jsonVar = JsonConvert.SerializeObject(prices, Newtonsoft.Json.Formatting.None,
                    new JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
             return Content(jsonVar, "application/json");
         }
         public ActionResult TextloadProducts(string searchCode)
         {
-            var rex = db.priceHistories.Join(db.ProductPrices,
+            var prices = db.priceHistories.Join(db.ProductPrices,
               prods => prods.priceID,
               p => p.priceID,
               (prods, p) => new { prods, p })
@@ -238,7 +238,7 @@ namespace POS.Controllers
                   category = r.prods.ProductPrices.Select(d => d.product.category.catName),
               });
 
-            var jsonVar = JsonConvert.SerializeObject(rex, Newtonsoft.Json.Formatting.None,
+            var jsonVar = JsonConvert.SerializeObject(prices, Newtonsoft.Json.Formatting.None,
                    new JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
             return Content(jsonVar, "application/json");
         }
@@ -417,13 +417,13 @@ namespace POS.Controllers
         }
         public ActionResult getProducers()
         {
-            var cat = db.producers.Select(prod => new
+            var producers = db.producers.Select(prod => new
             {
                 prod.producerName,
                 prod.prodID
 
             });
-            var jsonVar = JsonConvert.SerializeObject(cat, Newtonsoft.Json.Formatting.None,
+            var jsonVar = JsonConvert.SerializeObject(producers, Newtonsoft.Json.Formatting.None,
                 new JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore });
             return Content(jsonVar, "application/json");
         }

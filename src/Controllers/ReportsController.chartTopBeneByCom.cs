@@ -23,8 +23,8 @@ namespace POS.Controllers
                                      && DbFunctions.TruncateTime(get.logDate)
                                      >= startDate.Date
                                      && DbFunctions.TruncateTime(get.logDate) <= endDate.Date
-                                     group get by new { get.producerName, get.producerID } into Get
-                                     orderby Get.Where(f => f.producerID == Get.Key.producerID).Select(x => x.deposit).Sum() descending
+                                     group get by new { get.producerName, get.producerID } into producerGroup
+                                     orderby producerGroup.Where(f => f.producerID == producerGroup.Key.producerID).Select(x => x.deposit).Sum() descending
                                      select new
                                      {
                                          // perCom repeats every outer filter plus this supplier's
@@ -32,13 +32,13 @@ namespace POS.Controllers
                                          // products as the ranking. It matches on ID only, so it
                                          // also takes rows logged under the supplier's other
                                          // names.
-                                         producerName = Get.Key.producerName,
-                                         producerID = Get.Key.producerID,
+                                         producerName = producerGroup.Key.producerName,
+                                         producerID = producerGroup.Key.producerID,
                                          perCom = from gets in this.db.inventroyLogs
                                                   join prods in this.db.products on gets.productID equals prods.productID
                                                   where prods.isActive == true
                                                   && gets.transactionStatusID == 1 && gets.producerID != "PASALUBONG PRODUCT"
-                                                  && gets.producerID == Get.Key.producerID
+                                                  && gets.producerID == producerGroup.Key.producerID
                                                   && DbFunctions.TruncateTime(gets.logDate) >= startDate.Date
                                                   && DbFunctions.TruncateTime(gets.logDate) <= endDate.Date
                                                   group gets by

@@ -39,14 +39,14 @@ namespace POS.Controllers
                                       classType = list.Key.classType,
                                       sum = list.Sum( x => x.deposit)
                                   };
-            var charttopPurCommodity = JsonConvert.SerializeObject(topPurCommodity, Newtonsoft.Json.Formatting.None,
+            var json = JsonConvert.SerializeObject(topPurCommodity, Newtonsoft.Json.Formatting.None,
                             new JsonSerializerSettings
                             {
                                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
                             });
             // The JSON is returned as raw content instead of Json(), so these Newtonsoft settings
             // decide the output, not the MVC serializer.
-            return Content(charttopPurCommodity, "application/json");
+            return Content(json, "application/json");
         }
     }
 

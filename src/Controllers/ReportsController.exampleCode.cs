@@ -23,7 +23,7 @@ namespace POS.Controllers
             // 2.5 at 40 counts 100. It skips lines with status 1004 or 1005 and products in
             // category 1. Take(1) stops the per-day summaries from repeating once per ledger. In
             // sumOfKilos, qty is multiplied by the price's pack weight, so 3 packs of 0.5 add 1.5.
-            var test = db.ledgers.Where(d => DbFunctions.TruncateTime(d.logDate) == date).GroupBy(d => DbFunctions.TruncateTime(d.logDate))
+            var summary = db.ledgers.Where(d => DbFunctions.TruncateTime(d.logDate) == date).GroupBy(d => DbFunctions.TruncateTime(d.logDate))
                 .Select(
                 name => new
                 {
@@ -62,9 +62,9 @@ namespace POS.Controllers
 
             // Serializing enumerates the query. Ignoring reference loops drops back-references
             // between related entities instead of throwing.
-            string test2 = JsonConvert.SerializeObject(test, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
+            string json = JsonConvert.SerializeObject(summary, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
 
-            return Content(test2, "application/json");
+            return Content(json, "application/json");
         }
     }
 }

@@ -14,7 +14,7 @@ namespace POS.Controllers
         {
             // The query is deferred and runs against the database only when the serializer
             // enumerates it below.
-            var distinct = from inv in db.inventroyLogs
+            var logsByPlace = from inv in db.inventroyLogs
                            where
                            inv.priceID == null &&
                            inv.product.categoryID != 1 &&
@@ -96,7 +96,7 @@ namespace POS.Controllers
                            };
             // ReferenceLoopHandling.Ignore drops any member that would serialize an object already
             // being written, instead of throwing.
-            var json = JsonConvert.SerializeObject(distinct, Formatting.None,
+            var json = JsonConvert.SerializeObject(logsByPlace, Formatting.None,
                             new JsonSerializerSettings()
                             {
                                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore

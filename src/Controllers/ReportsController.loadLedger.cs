@@ -20,7 +20,7 @@ namespace POS.Controllers
 
             // Grouping by the truncated date with today's filter yields at most one group; when no
             // ledger exists today the JSON is an empty array.
-            var queryLedgerOrginal = db.ledgers.Where(d => DbFunctions.TruncateTime(d.logDate) == dt)
+            var queryLedgerOriginal = db.ledgers.Where(d => DbFunctions.TruncateTime(d.logDate) == dt)
                                      .GroupBy(d => DbFunctions.TruncateTime(d.logDate))
             .Select(a => new
             {
@@ -71,7 +71,7 @@ namespace POS.Controllers
             // Ignoring reference loops keeps the serializer from failing if navigation properties
             // point back at their parent entities.
             var jss = new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
-            var jsonLedgerOriginal = JsonConvert.SerializeObject(queryLedgerOrginal, Formatting.None, jss);
+            var jsonLedgerOriginal = JsonConvert.SerializeObject(queryLedgerOriginal, Formatting.None, jss);
             return this.Content(jsonLedgerOriginal, "application/json");
         }
     }

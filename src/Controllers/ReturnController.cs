@@ -20,7 +20,7 @@ namespace POS.Controllers
 
         public ActionResult loadLedger(string searchD)
         {
-            var products = (from led in db.ledgers
+            var sale = (from led in db.ledgers
                             where led.ledgerID == searchD
                             select new
                             {
@@ -47,7 +47,7 @@ namespace POS.Controllers
                             }).AsQueryable();
 
             string JSONresult;
-            JSONresult = JsonConvert.SerializeObject(products, Formatting.None,
+            JSONresult = JsonConvert.SerializeObject(sale, Formatting.None,
                       new JsonSerializerSettings()
                       {
                           ReferenceLoopHandling = ReferenceLoopHandling.Ignore
