@@ -107,7 +107,7 @@ namespace POS.Controllers
                 inventory.amount = x.amount;
                 inventory.deposit = x.stocks;
                 inventory.description = x.description;
-                inventory.Uid = (Session["UID"].ToString());
+                inventory.Uid = Session["UID"].ToString();
                 inventory.logDate = x.logDate;
                 inventory.producerID = x.producerID;
                 inventory.producerName = x.producerName;
@@ -272,7 +272,7 @@ namespace POS.Controllers
         [HttpPost, ValidateAntiForgeryToken, SessionTimeout]
         public ActionResult cmdAddNonVerifiedBeneficiary(NonVerifiedBeneficiary NVB)
         {
-            NVB.Uid = (Session["UID"].ToString());
+            NVB.Uid = Session["UID"].ToString();
             db.NonVerifiedBeneficiaries.Add(NVB);
             db.SaveChanges();
             return Json("success", JsonRequestBehavior.AllowGet);

@@ -44,7 +44,7 @@ namespace POS.Controllers
                                                productID = prodP.productID,
                                                priceID = prodP.priceID
                                            })
-                            }).AsQueryable();
+                            });
 
             string JSONresult;
             JSONresult = JsonConvert.SerializeObject(sale, Formatting.None,
@@ -142,7 +142,7 @@ namespace POS.Controllers
                                                producePacksInKG = pri.producePacksInKG,
                                                spoilageInPacks = pri.spoilageInPacks
                                            })
-                            }).AsQueryable();
+                            });
 
 
             var JSONresult = JsonConvert.SerializeObject(products, Formatting.None,
