@@ -1,5 +1,5 @@
 // Stand-in for IdentityDbContext<TUser> of Microsoft.AspNet.Identity.EntityFramework, which no
-// registry serves here: a plain DbContext opened on a named connection; no job uses it.
+// registry serves here: a plain DbContext opened on a named connection; no page uses it.
 using System.Data.Entity;
 
 namespace Microsoft.AspNet.Identity.EntityFramework
